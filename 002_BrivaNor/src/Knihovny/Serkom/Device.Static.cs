@@ -1,0 +1,8 @@
+using System.IO.Ports;
+
+namespace BrivaNor.Knihovny.Serkom
+{
+	partial class Device
+	{
+	}
+}
