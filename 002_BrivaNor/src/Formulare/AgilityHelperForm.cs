@@ -86,7 +86,7 @@ namespace BrivaNor.Formulare
                 HtmlNodeCollection nodes;
                 if (Node == null)
                 {
-                    HtmlDocument doc = new HtmlDocument();
+                    HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
                     doc.LoadHtml(Html.Text);
                     nodes = doc.DocumentNode.SelectNodes(XPath.Text);
                 }

@@ -1,5 +1,4 @@
 using BrivaNor.Knihovny;
-using BrivaNor.Knihovny.Text;
 using BrivaNor.Knihovny.Mail;
 using BrivaNor.Knihovny.Web;
 using System;

@@ -514,8 +514,7 @@ namespace BrivaNor.Knihovny
         /// </summary>
         public void ZSearchRange(T from, T to, out int index, out int count)
         {
-            // Nearest is never reset between calls, so a value left by an earlier search can
-            // affect this one.
+            Nearest = null;
             int? i = DoSearch(from, 0, this.Count, true);
             if (i.HasValue)
             {
@@ -541,16 +540,17 @@ namespace BrivaNor.Knihovny
             {
                 if (index == 0)
                     break;
-                if (from.Compare(from, this[index]) != 0)
+                if (from.Compare(from, this[index - 1]) != 0)
                     break;
                 index = index - 1;
             }
 
             int j = index;
-            while ((j < Count) && (from.Compare(to, this[index]) == 0))
+            // Counts the run of elements below to.
+            while ((j < Count) && (from.Compare(to, this[j]) > 0))
                 j++;
 
-            count = j - index + 1;
+            count = j - index;
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using System;
-using BrivaNor.Formulare.Tools;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using BrivaNor.Data.Database;
 using System.Diagnostics;
 using System.Globalization;
 

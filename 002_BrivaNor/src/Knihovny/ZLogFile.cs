@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace BrivaNor.Knihovny
 {
-	public class ZLogFile
+	public class ZLogFile : ITextOutput
 	{
 		public string FileName;
 		public TextBox TextBox;

@@ -4,6 +4,7 @@ using System.IO.Ports;
 using System.Reflection;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
+using System.Threading;
 
 namespace BrivaNor.Knihovny
 {
@@ -139,6 +140,34 @@ namespace BrivaNor.Knihovny
 			// is set again directly on the handle.
 			if(this.BaudRate != _baudRate)
 				this.ZBaudRate = _baudRate;
+
+			// Mono's SerialPort never raises DataReceived, so it is raised here while the port is
+			// open and bytes wait.
+			if(Misc.IsRunningOnMono())
+			{
+				Thread t = new Thread(MonoDataReceived) { IsBackground = true, Name = "ZSerialPort DataReceived" };
+				t.Start();
+			}
+		}
+
+		void MonoDataReceived()
+		{
+			MethodInfo raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance,
+				null, new Type[] { typeof(SerialDataReceivedEventArgs) }, null);
+			object args = Activator.CreateInstance(typeof(SerialDataReceivedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance,
+				null, new object[] { SerialData.Chars }, null);
+			try
+			{
+				while(IsOpen)
+				{
+					if(BytesToRead > 0) raise.Invoke(this, new object[] { args });
+					Thread.Sleep(10);
+				}
+			}
+			catch(Exception)
+			{
+				// The port was closed while it was being read.
+			}
 		}
 	}
 }

@@ -55,9 +55,15 @@ namespace BrivaNor.Knihovny.Serkom
             Enabled = false;
         }
 
+        /// <summary>
+        /// A Bluetooth connection has no port name and the Bluetooth side visible and enabled.
+        /// </summary>
         public ConnectionSettings(BluetoothEndPoint ep)
         {
-
+            PortName = "";
+            Visible = true;
+            Enabled = true;
+            DeviceInfo = new BluetoothDeviceInfo(ep.Address);
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
-using BrivaNor.Drawing;
 using BrivaNor.Formulare;
 using BrivaNor.Prvky;
 

@@ -284,7 +284,7 @@ namespace BrivaNor.Knihovny.Web
             AddCookies(uri);
             byte[] result = UploadData(uri, method, data);
             SaveCookies(uri);
-            throw new ZException("Otestovat");
+            return result;
         }
 
         public ZWebProxy ZProxy 

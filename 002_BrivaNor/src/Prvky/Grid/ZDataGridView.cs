@@ -9,6 +9,24 @@ namespace BrivaNor.Prvky.Grid
         public ZDataGridView()
         {
             this.DoubleBuffered = true;
+            this.RowTemplate = new ZDataGridViewRow();
+        }
+
+        /// <summary>
+        /// A column that is an IDataGridViewColumn checks the typed text itself.
+        /// </summary>
+        protected override void OnCellValidating(DataGridViewCellValidatingEventArgs e)
+        {
+            IDataGridViewColumn col = Columns[e.ColumnIndex] as IDataGridViewColumn;
+            if (col != null && e.RowIndex >= 0) col.CellValidating(Rows[e.RowIndex] as ZDataGridViewRow, e);
+            base.OnCellValidating(e);
+        }
+
+        protected override void OnCellParsing(DataGridViewCellParsingEventArgs e)
+        {
+            IDataGridViewColumn col = Columns[e.ColumnIndex] as IDataGridViewColumn;
+            if (col != null && e.RowIndex >= 0) col.CellParsing(Rows[e.RowIndex] as ZDataGridViewRow, e);
+            base.OnCellParsing(e);
         }
 
         /// <summary>

@@ -191,7 +191,7 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 			Protocol("ABOR");
 			// The suffix letter scales the number. For example, "1.5K" gives 1.5 * 1000 = 1500. A
 			// reply without one of these letters is parsed whole.
-			int enp = answers.IndexOfAny(new char[]{'O', 'K', 'M', 'G'});
+			int enp = answers.IndexOfAny(new char[]{'m', 'O', 'K', 'M', 'G'});
 			if (enp < 0) return decimal.Parse(answers, CultureInfo.InvariantCulture);
 			char mults = answers[enp];
 			answers = answers.Substring(0, enp);

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace BrivaNor.Prvky
+{
+	/// <summary>
+	/// SplitContainer tak, jak ho používají návrháře formulářů.
+	/// </summary>
+	public class ZSplitContainer : SplitContainer
+	{
+	}
+}

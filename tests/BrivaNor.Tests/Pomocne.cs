@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrivaNor.Tests
+{
+	/// <summary>
+	/// Test helpers: the UI thread, answering dialogs, the stand-ins of stubs/.
+	/// </summary>
+	static class Ui
+	{
+		/// <summary>
+		/// Runs the body on a thread of its own with the Windows Forms synchronization context, as
+		/// the program's UI thread runs.
+		/// </summary>
+		public static void Run(Action body)
+		{
+			Exception error = null;
+			Thread t = new Thread(() =>
+			{
+				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+				try { body(); }
+				catch (Exception ex) { error = ex; }
+				finally
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray()) f.Dispose();
+				}
+			});
+			t.SetApartmentState(ApartmentState.STA);
+			t.Start();
+			if (!t.Join(120000)) throw new TimeoutException("UI thread did not end");
+			if (error != null) throw new Exception(error.GetType().Name + ": " + error.Message, error);
+		}
+
+		/// <summary>
+		/// Once a form of type T is shown on this thread, hands it to act.
+		/// </summary>
+		public static void WhenShown<T>(Action<T> act, Func<T, bool> which = null) where T : Form
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible && (which == null || which(x)));
+				if (f == null) return;
+				timer.Stop();
+				timer.Dispose();
+				act(f);
+			};
+			timer.Start();
+		}
+
+		public static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null,
+				args.Select(a => a.GetType()).ToArray(), null).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// Waits until the condition holds, pumping messages.
+		/// </summary>
+		public static bool Until(Func<bool> cond, int ms = 10000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(ms);
+			while (!cond())
+			{
+				if (DateTime.Now > end) return false;
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			return true;
+		}
+	}
+
+	/// <summary>
+	/// A stand-in program of stubs/ running for one test.
+	/// </summary>
+	class StandIn : IDisposable
+	{
+		public static readonly string Root = FindRoot();
+		public Process Process;
+		public string[] Ready;
+
+		static string FindRoot()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
+			return dir;
+		}
+
+		public StandIn(string script, string args)
+		{
+			ProcessStartInfo si = new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", script) + "\" " + args)
+			{
+				UseShellExecute = false,
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			si.EnvironmentVariables.Remove("LD_PRELOAD");
+			Process = Process.Start(si);
+			string line = Process.StandardOutput.ReadLine();
+			if (line == null || !line.StartsWith("READY")) throw new Exception(script + " did not start: " + line);
+			Ready = line.Split(' ');
+		}
+
+		/// <summary>
+		/// One command on the stand-in's standard input; returns its answer line.
+		/// </summary>
+		public string Say(string line)
+		{
+			Process.StandardInput.WriteLine(line);
+			Process.StandardInput.Flush();
+			return Process.StandardOutput.ReadLine();
+		}
+
+		public virtual void Dispose()
+		{
+			if (!Process.HasExited) Process.Kill();
+			Process.WaitForExit();
+		}
+	}
+
+	/// <summary>
+	/// The terminal stand-in on a serial line of its own.
+	/// </summary>
+	class TerminalStandIn : StandIn
+	{
+		static int Next = 50;
+
+		public TerminalStandIn(string args = "")
+			: base("terminal/ptaci_terminal.py", "--tty /dev/ttyUSB" + Interlocked.Increment(ref Next) + " " + args)
+		{
+		}
+
+		public string Port { get { return Ready[1]; } }
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			File.Delete(Port);
+		}
+		public int Tcp { get { return int.Parse(Ready[2]); } }
+	}
+}
