@@ -11,6 +11,7 @@ Standard input, one command a line:
   CHIP [TYPE]     a pass of chip CHIP (type 1 inner, 2 outer, 5, 6, 7, 13 Bluetooth on, 14 reset)
   badchk N        the next N replies carry a wrong checksum
   emutest B       sends an EmulatorTest request (0x30) with byte B and prints the answer
+  send TEXT       writes TEXT as it is to the serial line
 Prints "READY <tty> <tcp port>" when it listens, "OK" for a command done, and "EMUTEST <hex
 bytes>" for the answer to emutest.
 """
@@ -229,6 +230,8 @@ def main():
                         continue
                     if w[0] == 'badchk':
                         term.badchk = int(w[1])
+                    elif w[0] == 'send':
+                        write_pty(line[5:].rstrip('\n').encode())
                     elif w[0] == 'emutest':
                         pty.emutest = True
                         write_pty(frame(0x30, term.addr, bytes([int(w[1])])))

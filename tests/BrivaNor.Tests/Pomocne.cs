@@ -16,26 +16,44 @@ namespace BrivaNor.Tests
 	/// </summary>
 	static class Ui
 	{
+		static Control Marshal;
+
 		/// <summary>
-		/// Runs the body on a thread of its own with the Windows Forms synchronization context, as
-		/// the program's UI thread runs.
+		/// Runs the body on the tests' one UI thread, inside its message loop, as the program's
+		/// main window runs its handlers (Mono's Windows Forms serve one UI thread at a time).
+		/// Forms that the body leaves open are closed.
 		/// </summary>
 		public static void Run(Action body)
 		{
-			Exception error = null;
-			Thread t = new Thread(() =>
+			if (Marshal == null)
 			{
-				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+				ManualResetEvent ready = new ManualResetEvent(false);
+				Thread t = new Thread(() =>
+				{
+					Marshal = new Control();
+					Marshal.CreateControl();
+					IntPtr h = Marshal.Handle;
+					ready.Set();
+					Application.Run();
+				});
+				t.IsBackground = true;
+				t.SetApartmentState(ApartmentState.STA);
+				t.Start();
+				ready.WaitOne();
+			}
+			Exception error = null;
+			ManualResetEvent done = new ManualResetEvent(false);
+			Marshal.BeginInvoke((MethodInvoker)(() =>
+			{
 				try { body(); }
 				catch (Exception ex) { error = ex; }
 				finally
 				{
 					foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray()) f.Dispose();
+					done.Set();
 				}
-			});
-			t.SetApartmentState(ApartmentState.STA);
-			t.Start();
-			if (!t.Join(120000)) throw new TimeoutException("UI thread did not end");
+			}));
+			if (!done.WaitOne(30000)) throw new TimeoutException("UI thread did not end");
 			if (error != null) throw new Exception(error.GetType().Name + ": " + error.Message, error);
 		}
 
@@ -59,6 +77,17 @@ namespace BrivaNor.Tests
 		public static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>
+		/// Clicks the button or tool strip item held in the field, as a user would (also one
+		/// that the form keeps hidden).
+		/// </summary>
+		public static void Click(object o, string name)
+		{
+			object b = Field<object>(o, name);
+			b.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(EventArgs) }, null)
+				.Invoke(b, new object[] { EventArgs.Empty });
 		}
 
 		public static object Call(object o, string name, params object[] args)

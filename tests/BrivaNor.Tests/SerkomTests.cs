@@ -122,23 +122,26 @@ namespace BrivaNor.Tests
 		[Fact]
 		public void EmulatorOdpovidaNaEmulatorTest()
 		{
-			using (var t = new TerminalStandIn())
-			using (Device dev = Otevri(t))
+			Ui.Run(() =>
 			{
-				string odpoved = null;
-				Thread tt = new Thread(() => odpoved = t.Say("emutest 7"));
-				// Testkom's own handler answers. The request is sent once the loop runs, and the
-				// idle handler ends the loop once it is answered.
-				var testkom = new Testkom(dev);
-				var handler = (Device.EmulatorHandler)Delegate.CreateDelegate(typeof(Device.EmulatorHandler), testkom, "EmulatorHandler");
-				using (new Timer(s => t.Dispose(), null, 15000, Timeout.Infinite))
-					Assert.Throws<BreakException>(() => dev.Emulator(handler, () =>
-					{
-						if (tt.ThreadState == ThreadState.Unstarted) tt.Start();
-						else if (!tt.IsAlive) throw new BreakException("konec");
-					}));
-				Assert.Equal("EMUTEST 08 02 03 04 05 06 07 08", odpoved);
-			}
+				using (var t = new TerminalStandIn())
+				using (Device dev = Otevri(t))
+				{
+					string odpoved = null;
+					Thread tt = new Thread(() => odpoved = t.Say("emutest 7"));
+					// Testkom's own handler answers. The request is sent once the loop runs, and the
+					// idle handler ends the loop once it is answered.
+					var testkom = new Testkom(dev);
+					var handler = (Device.EmulatorHandler)Delegate.CreateDelegate(typeof(Device.EmulatorHandler), testkom, "EmulatorHandler");
+					using (new Timer(s => t.Dispose(), null, 15000, Timeout.Infinite))
+						Assert.Throws<BreakException>(() => dev.Emulator(handler, () =>
+						{
+							if (tt.ThreadState == ThreadState.Unstarted) tt.Start();
+							else if (!tt.IsAlive) throw new BreakException("konec");
+						}));
+					Assert.Equal("EMUTEST 08 02 03 04 05 06 07 08", odpoved);
+				}
+			});
 		}
 	}
 }

@@ -86,6 +86,12 @@ namespace BrivaNor.Knihovny.Serkom
                 }
             }
         }
+        protected override void Dispose(bool disposing)
+        {
+            // The detector's thread must not reach a combo box whose window is gone.
+            if (disposing && Detector != null) Detector.Dispose();
+            base.Dispose(disposing);
+        }
         void Detector_DeviceRemoved()
         {
             // Invoke blocks the detector's thread until the UI thread has updated the list.
