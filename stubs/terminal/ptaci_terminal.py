@@ -10,7 +10,8 @@ kept for the life of the process.
 Standard input, one command a line:
   CHIP [TYPE]     a pass of chip CHIP (type 1 inner, 2 outer, 5, 6, 7, 13 Bluetooth on, 14 reset)
   badchk N        the next N replies carry a wrong checksum
-  emutest B       sends an EmulatorTest request (0x30) with byte B and prints the answer
+  emutest B       sends an EmulatorTest request (0x30) with byte B, again each second until it
+                  is answered (at most 10 times), and prints the answer
   send TEXT       writes TEXT as it is to the serial line
 Prints "READY <tty> <tcp port>" when it listens, "OK" for a command done, and "EMUTEST <hex
 bytes>" for the answer to emutest.
@@ -214,7 +215,10 @@ def main():
     print('READY %s %d' % (tty, srv.getsockname()[1]), flush=True)
     try:
         while True:
-            r, _, _ = select.select(inputs + list(links), [], [])
+            r, _, _ = select.select(inputs + list(links), [], [], 0.2)
+            if pty.emutest and time.time() - pty.emutest_sent > 1 and pty.emutest_tries < 10:
+                pty.emutest_sent, pty.emutest_tries = time.time(), pty.emutest_tries + 1
+                write_pty(pty.emutest_frame)
             for f in r:
                 if f is srv:
                     c, _ = srv.accept()
@@ -233,8 +237,9 @@ def main():
                     elif w[0] == 'send':
                         write_pty(line[5:].rstrip('\n').encode())
                     elif w[0] == 'emutest':
-                        pty.emutest = True
-                        write_pty(frame(0x30, term.addr, bytes([int(w[1])])))
+                        pty.emutest, pty.emutest_sent, pty.emutest_tries = True, time.time(), 1
+                        pty.emutest_frame = frame(0x30, term.addr, bytes([int(w[1])]))
+                        write_pty(pty.emutest_frame)
                         continue
                     else:
                         term.add_pass(int(w[0]), int(w[1]) if len(w) > 1 else 1)

@@ -34,6 +34,9 @@ namespace BrivaNor.Tests
 					Marshal.CreateControl();
 					IntPtr h = Marshal.Handle;
 					ready.Set();
+					// An error left to the message loop (as the program's ZProgram handler takes
+					// it) must not end the loop that the next tests run on.
+					Application.ThreadException += (s, e) => Console.Error.WriteLine("UI: " + e.Exception);
 					Application.Run();
 				});
 				t.IsBackground = true;

@@ -133,12 +133,13 @@ namespace BrivaNor.Tests
 					// idle handler ends the loop once it is answered.
 					var testkom = new Testkom(dev);
 					var handler = (Device.EmulatorHandler)Delegate.CreateDelegate(typeof(Device.EmulatorHandler), testkom, "EmulatorHandler");
-					using (new Timer(s => t.Dispose(), null, 15000, Timeout.Infinite))
-						Assert.Throws<BreakException>(() => dev.Emulator(handler, () =>
-						{
-							if (tt.ThreadState == ThreadState.Unstarted) tt.Start();
-							else if (!tt.IsAlive) throw new BreakException("konec");
-						}));
+					bool odpovezeno = false;
+					Assert.Throws<BreakException>(() => dev.Emulator(p => odpovezeno = handler(p), () =>
+					{
+						if (tt.ThreadState == ThreadState.Unstarted) tt.Start();
+						else if (odpovezeno) throw new BreakException("konec");
+					}));
+					Assert.True(tt.Join(10000));
 					Assert.Equal("EMUTEST 08 02 03 04 05 06 07 08", odpoved);
 				}
 			});

@@ -667,10 +667,10 @@ namespace BrivaNor.Knihovny
             Decimal r = 0;
             str = str.Replace(",", ".");
             str = str.Replace(" ", "").Trim().ToUpper();
-            // At least one letter must follow the digits, and that letter picks the multiplier.
+            // At least one letter must follow the number, and that letter picks the multiplier.
             // Examples: "36GB" gives 36 × 1073741824 = 38654705664, "500" with no letter gives 0,
             // and an unknown letter leaves the number unscaled.
-            Match m = Regex.Match(str, "([0-9]+)([A-Z])+?B?");
+            Match m = Regex.Match(str, "([0-9.]+)([A-Z])+?B?");
             if (m.Success)
             {
                 Decimal n;

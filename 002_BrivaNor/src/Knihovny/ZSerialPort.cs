@@ -142,7 +142,7 @@ namespace BrivaNor.Knihovny
 				this.ZBaudRate = _baudRate;
 
 			// Mono's SerialPort never raises DataReceived, so it is raised here while the port is
-			// open and bytes wait.
+			// open and bytes wait unread.
 			if(Misc.IsRunningOnMono())
 			{
 				Thread t = new Thread(MonoDataReceived) { IsBackground = true, Name = "ZSerialPort DataReceived" };
@@ -158,9 +158,14 @@ namespace BrivaNor.Knihovny
 				null, new object[] { SerialData.Chars }, null);
 			try
 			{
+				// Bytes that a reader of the port takes within one poll are its own; only bytes
+				// that still wait at the next poll are reported.
+				int waiting = 0;
 				while(IsOpen)
 				{
-					if(BytesToRead > 0) raise.Invoke(this, new object[] { args });
+					int n = BytesToRead;
+					if(n > 0 && waiting > 0) raise.Invoke(this, new object[] { args });
+					waiting = n;
 					Thread.Sleep(10);
 				}
 			}

@@ -87,7 +87,7 @@ namespace BrivaNor.Knihovny
                 if (!inquote && str[k] == '\n')
                 {
                     // With CRLF line endings, the CR before the LF is dropped from the row.
-                    if (k - p > 1 && str[k - 1] == '\r')
+                    if (k - p > 0 && str[k - 1] == '\r')
                         ret.Add(str.SafeSubstring(p, k - p - 1));
                     else
                         ret.Add(str.SafeSubstring(p, k - p));

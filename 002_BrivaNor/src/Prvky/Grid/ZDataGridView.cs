@@ -22,6 +22,24 @@ namespace BrivaNor.Prvky.Grid
             base.OnCellValidating(e);
         }
 
+        /// <summary>
+        /// Mono's DataGridView never raises CellParsing and stores the text only after the edit
+        /// has ended, so there the stored text is parsed right after that.
+        /// </summary>
+        protected override void OnCellEndEdit(DataGridViewCellEventArgs e)
+        {
+            if (Misc.IsRunningOnMono() && Columns[e.ColumnIndex] is IDataGridViewColumn)
+                BeginInvoke((MethodInvoker)(() =>
+                {
+                    DataGridViewCell cell = this[e.ColumnIndex, e.RowIndex];
+                    if (!(cell.Value is string)) return;
+                    DataGridViewCellParsingEventArgs pe = new DataGridViewCellParsingEventArgs(e.RowIndex, e.ColumnIndex, cell.Value, cell.ValueType, cell.InheritedStyle);
+                    OnCellParsing(pe);
+                    if (pe.ParsingApplied) cell.Value = pe.Value;
+                }));
+            base.OnCellEndEdit(e);
+        }
+
         protected override void OnCellParsing(DataGridViewCellParsingEventArgs e)
         {
             IDataGridViewColumn col = Columns[e.ColumnIndex] as IDataGridViewColumn;
