@@ -16,7 +16,10 @@ Standard input, one command a line:
 Prints "READY <tty> <tcp port>" when it listens, "OK" for a command done, and "EMUTEST <hex
 bytes>" for the answer to emutest.
 """
-import argparse, os, select, signal, socket, struct, sys, time, tty as ttymod
+import argparse, os, select, signal, socket, struct, sys, time
+
+sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'serial'))
+import ptyline
 
 EE_SIZE = 0x20000
 LOG_ADDR = 0x100
@@ -184,18 +187,7 @@ def main():
         chip, _, typ = ps.partition(':')
         term.add_pass(int(chip), int(typ or 1))
 
-    master, slave = os.openpty()
-    ttymod.setraw(slave)
-    os.set_blocking(master, False)
-    tty = a.tty
-    if tty is None:
-        n = 0
-        while os.path.lexists('/dev/ttyUSB%d' % n):
-            n += 1
-        tty = '/dev/ttyUSB%d' % n
-    if os.path.lexists(tty):
-        os.unlink(tty)
-    os.symlink(os.ttyname(slave), tty)
+    master, tty = ptyline.open_line(a.tty)
 
     srv = socket.socket()
     srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
