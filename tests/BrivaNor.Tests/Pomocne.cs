@@ -133,7 +133,7 @@ namespace BrivaNor.Tests
 
 		public StandIn(string script, string args)
 		{
-			ProcessStartInfo si = new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", script) + "\" " + args)
+			ProcessStartInfo si = new ProcessStartInfo(script.EndsWith(".sh") ? "bash" : "python3", "\"" + Path.Combine(Root, "stubs", script) + "\" " + args)
 			{
 				UseShellExecute = false,
 				RedirectStandardInput = true,
