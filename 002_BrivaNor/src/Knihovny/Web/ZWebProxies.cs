@@ -21,6 +21,8 @@ namespace BrivaNor.Knihovny.Web
         public ZWebProxies(string db)
         {
             DB = db;
+            using (SQLiteConnection conn = new SQLiteConnection(DB, true))
+                conn.CreateTable<ZWebProxy>();
         }
 
         /// <summary>
