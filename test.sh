@@ -10,19 +10,31 @@ dotnet build Ptaci.sln -nologo -v q
 gcc -shared -fPIC -o stubs/serial/ptymodem.so stubs/serial/ptymodem.c -ldl
 if [ -z "${DISPLAY:-}" ]; then
   Xvfb :97 -screen 0 1280x1024x24 >/dev/null 2>&1 &
-  trap 'kill $! 2>/dev/null' EXIT
+  xvfb=$!
+  trap 'kill $xvfb 2>/dev/null' EXIT
   export DISPLAY=:97
   sleep 1
 fi
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-set +e
-LD_PRELOAD="$PWD/stubs/serial/ptymodem.so" MONO_IOMAP=all mono "$runner" tests/BrivaNor.Tests/bin/Debug/net48/BrivaNor.Tests.dll -noshadow -xml tests/results.xml
-rc=$?
-set -e
-python3 - <<'PY'
-import xml.etree.ElementTree as ET
-a = ET.parse('tests/results.xml').getroot().find('assembly')
-print('xunit: %s passed, %s failed, %s skipped' % (a.get('passed'), int(a.get('failed')) + int(a.get('errors')), a.get('skipped')))
-PY
-rm -f tests/results.xml
-exit $rc
+# Mono's Windows Forms may hang at the exit of the runner once every test has finished, so the
+# runner gets a minute to end after "Finished" (and 20 minutes in all), and the results are
+# counted from its per-test lines.
+log=$(mktemp)
+LD_PRELOAD="$PWD/stubs/serial/ptymodem.so" MONO_IOMAP=all mono "$runner" tests/BrivaNor.Tests/bin/Debug/net48/BrivaNor.Tests.dll -noshadow -verbose > "$log" 2>&1 &
+pid=$!
+tail -f "$log" --pid=$pid | grep -v '\[STARTING\]\|\[FINISHED\]' &
+for i in $(seq 1200); do
+  kill -0 $pid 2>/dev/null || break
+  if grep -q '^  Finished:' "$log"; then
+    for j in $(seq 60); do kill -0 $pid 2>/dev/null || break; sleep 1; done
+    break
+  fi
+  sleep 1
+done
+kill -9 $pid 2>/dev/null || true
+wait $pid 2>/dev/null || true
+sleep 1
+finished=$(grep -c '\[FINISHED\]' "$log" || true)
+failed=$(grep -c '\[FAIL\]' "$log" || true)
+echo "xunit: $((finished - failed)) passed, $failed failed"
+grep -q '^  Finished:' "$log" && [ "$failed" = 0 ] && [ "$finished" -gt 0 ]

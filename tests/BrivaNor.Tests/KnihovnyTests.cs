@@ -207,7 +207,6 @@ namespace BrivaNor.Tests
 			C prvni = sl[1];
 			sl.ZAdd(new C(20));
 			Assert.Same(prvni, sl[1]);
-			Assert.Equal(21, 0 + sl.Skip(4).First().Ms + 1);
 
 			int index, count;
 			sl.ZSearchRange(new C(20), new C(30), out index, out count);

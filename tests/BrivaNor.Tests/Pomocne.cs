@@ -52,6 +52,8 @@ namespace BrivaNor.Tests
 				catch (Exception ex) { error = ex; }
 				finally
 				{
+					foreach (System.Windows.Forms.Timer t in Timers) t.Dispose();
+					Timers.Clear();
 					foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray()) f.Dispose();
 					done.Set();
 				}
@@ -63,19 +65,24 @@ namespace BrivaNor.Tests
 		/// <summary>
 		/// Once a form of type T is shown on this thread, hands it to act.
 		/// </summary>
-		public static void WhenShown<T>(Action<T> act, Func<T, bool> which = null) where T : Form
+		public static void WhenShown<T>(Action<T> act, Func<T, bool> which = null, bool everyTime = false) where T : Form
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+			Timers.Add(timer);
 			timer.Tick += (s, e) =>
 			{
 				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible && (which == null || which(x)));
 				if (f == null) return;
-				timer.Stop();
-				timer.Dispose();
+				if (!everyTime) timer.Stop();
 				act(f);
 			};
 			timer.Start();
 		}
+
+		/// <summary>
+		/// The WhenShown watches of the running test; they end with it.
+		/// </summary>
+		static System.Collections.Generic.List<System.Windows.Forms.Timer> Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
 
 		public static T Field<T>(object o, string name)
 		{
