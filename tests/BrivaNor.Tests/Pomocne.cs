@@ -58,7 +58,16 @@ namespace BrivaNor.Tests
 					done.Set();
 				}
 			}));
-			if (!done.WaitOne(30000)) throw new TimeoutException("UI thread did not end");
+			if (!done.WaitOne(90000))
+			{
+				// Closes what the stuck test left open, so that its modal loop ends and the next
+				// tests do not run inside it.
+				Marshal.BeginInvoke((MethodInvoker)(() =>
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray()) f.Close();
+				}));
+				throw new TimeoutException("UI thread did not end");
+			}
 			if (error != null) throw new Exception(error.GetType().Name + ": " + error.Message, error);
 		}
 

@@ -205,7 +205,7 @@ namespace BrivaNor.Prvky.ZFifo
             vScrollBar1.Maximum = this.Rows.Count;
             vScrollBar1.LargeChange = MaxLines >= 0 ? MaxLines : 0;
             hScrollBar1.Maximum = this._maxRowLength;
-            if (Width > 0)
+            if (FontWidth != 0f && Width > 0)
             {
                 // The page width in characters, e.g. a 400 pixel area with 8 pixel digits gives
                 // 50.
