@@ -86,11 +86,7 @@ def main():
     frame, answer, polled = bytearray(), '', False
 
     def write(b):
-        while b:
-            try:
-                b = b[os.write(master, b):]
-            except BlockingIOError:
-                time.sleep(0.001)
+        ptyline.write_all(master, b)
     try:
         while True:
             select.select([master], [], [])

@@ -1,7 +1,7 @@
 """Stand-in serial line: a pseudo-terminal in raw mode whose slave is linked as a serial port
 (/dev/ttyUSB<n>, which Mono's SerialPort.GetPortNames lists). Programs opening it under Mono need
 ptymodem.so (beside this file) in LD_PRELOAD."""
-import os, tty as ttymod
+import os, time, tty as ttymod
 
 
 def open_line(link=None):
@@ -18,3 +18,12 @@ def open_line(link=None):
         os.unlink(link)
     os.symlink(os.ttyname(slave), link)
     return master, link
+
+
+def write_all(master, b):
+    """Writes all of b to the non-blocking master end."""
+    while b:
+        try:
+            b = b[os.write(master, b):]
+        except BlockingIOError:
+            time.sleep(0.001)

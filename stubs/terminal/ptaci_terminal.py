@@ -195,11 +195,7 @@ def main():
     srv.listen(4)
 
     def write_pty(b):
-        while b:
-            try:
-                b = b[os.write(master, b):]
-            except BlockingIOError:
-                time.sleep(0.001)
+        ptyline.write_all(master, b)
 
     pty = Link(term, master, write_pty)
     links = {master: pty}
