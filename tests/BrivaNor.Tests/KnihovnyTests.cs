@@ -243,6 +243,8 @@ namespace BrivaNor.Tests
 				Assert.Equal(new DateTime(2015, 8, 5, 1, 2, 0), grid[0, 0].Value);
 				Assert.True(zapis(1, "1,5"));
 				Assert.Equal(1.5, grid[1, 0].Value);
+				Assert.True(zapis(1, ""));
+				Assert.Null(grid[1, 0].Value);
 			});
 		}
 	}

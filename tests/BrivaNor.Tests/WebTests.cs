@@ -147,10 +147,8 @@ namespace BrivaNor.Tests
 			Ui.Run(() =>
 			{
 				DataForm f = new DataForm { Table = tabulka() };
-				// Mono's grid may report a data error while it lays the columns out.
-				Ui.WhenShown<ZMsgBox>(m => m.Close(), null, true);
 				f.Show();
-				Assert.Equal("Sýkora", f.Table.Rows[0]["Jmeno"]);
+				Assert.Equal("Sýkora", Ui.Field<DataGridView>(f, "Grid")[0, 0].Value);
 				f.Table.Rows[0]["Pocet"] = 7;
 				Ui.Click(f, "BOk");
 			});

@@ -30,7 +30,10 @@ namespace BrivaNor.Formulare
             // Načtení tabulky
             if (File.Exists(Table.XmlFileName)) Table.ReadXml(Table.XmlFileName);
 
-            // Vytvoření sloupců
+            // Vytvoření sloupců; Mono's grid sizes an AllCells column over its new row before
+            // that row has the column's cell, so the new row waits until the columns are in.
+            bool addRows = Grid.AllowUserToAddRows;
+            Grid.AllowUserToAddRows = false;
             foreach (DataColumn c in Table.Columns)
             {
                 DataGridViewColumn col = null;
@@ -93,6 +96,7 @@ namespace BrivaNor.Formulare
             // Columns were built above and bind through DataPropertyName; automatic generation
             // would add a second set.
             Grid.AutoGenerateColumns = false;
+            Grid.AllowUserToAddRows = addRows;
             Grid.DataSource = Table;
             Grid.DefaultValuesNeeded += Grid_DefaultValuesNeeded;
         }

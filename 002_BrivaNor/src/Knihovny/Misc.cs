@@ -221,8 +221,9 @@ namespace BrivaNor.Knihovny
         {
             // Stdout and stderr lines are appended in arrival order, each followed by CRLF. Each
             // stream ends with an event whose Data is null, which appends an empty line, so the
-            // result ends with extra CRLFs.
-            Output = Output + e.Data + "\r\n";
+            // result ends with extra CRLFs. The two streams are read on two threads, so one line
+            // at a time is appended.
+            lock (sender) Output = Output + e.Data + "\r\n";
         }
 
         #endregion

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Windows.Forms;
 using System.ComponentModel;
 using BrivaNor.Knihovny;
@@ -13,27 +15,45 @@ namespace BrivaNor.Prvky.Grid
         }
 
         /// <summary>
-        /// A column that is an IDataGridViewColumn checks the typed text itself.
+        /// The text typed into the cell that Mono commits.
+        /// </summary>
+        string typed;
+
+        /// <summary>
+        /// A column that is an IDataGridViewColumn checks the typed text itself. Mono hands this
+        /// the text already parsed to the cell's value type, so there the typed text is handed on.
         /// </summary>
         protected override void OnCellValidating(DataGridViewCellValidatingEventArgs e)
         {
             IDataGridViewColumn col = Columns[e.ColumnIndex] as IDataGridViewColumn;
-            if (col != null && e.RowIndex >= 0) col.CellValidating(Rows[e.RowIndex] as ZDataGridViewRow, e);
+            if (col != null && e.RowIndex >= 0)
+            {
+                DataGridViewCellValidatingEventArgs te = e;
+                if (Misc.IsRunningOnMono())
+                {
+                    typed = this[e.ColumnIndex, e.RowIndex].EditedFormattedValue as string;
+                    te = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
+                        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { e.ColumnIndex, e.RowIndex, typed }, null);
+                }
+                col.CellValidating(Rows[e.RowIndex] as ZDataGridViewRow, te);
+                e.Cancel = te.Cancel;
+            }
             base.OnCellValidating(e);
         }
 
         /// <summary>
-        /// Mono's DataGridView never raises CellParsing and stores the text only after the edit
-        /// has ended, so there the stored text is parsed right after that.
+        /// Mono's DataGridView never raises CellParsing and stores its own parse after the edit
+        /// has ended, so there the typed text is parsed right after that.
         /// </summary>
         protected override void OnCellEndEdit(DataGridViewCellEventArgs e)
         {
-            if (Misc.IsRunningOnMono() && Columns[e.ColumnIndex] is IDataGridViewColumn)
+            string text = typed;
+            typed = null;
+            if (Misc.IsRunningOnMono() && Columns[e.ColumnIndex] is IDataGridViewColumn && text != null)
                 BeginInvoke((MethodInvoker)(() =>
                 {
                     DataGridViewCell cell = this[e.ColumnIndex, e.RowIndex];
-                    if (!(cell.Value is string)) return;
-                    DataGridViewCellParsingEventArgs pe = new DataGridViewCellParsingEventArgs(e.RowIndex, e.ColumnIndex, cell.Value, cell.ValueType, cell.InheritedStyle);
+                    DataGridViewCellParsingEventArgs pe = new DataGridViewCellParsingEventArgs(e.RowIndex, e.ColumnIndex, text, cell.ValueType, cell.InheritedStyle);
                     OnCellParsing(pe);
                     if (pe.ParsingApplied) cell.Value = pe.Value;
                 }));
