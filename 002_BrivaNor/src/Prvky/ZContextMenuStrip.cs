@@ -23,10 +23,7 @@ namespace BrivaNor.Prvky
 
 		public ToolStripMenuItem AddItem(string text, Image image, Action<object> onClick, object tag)
 		{
-			ToolStripMenuItem item = new ToolStripMenuItem(text, image) { Tag = tag };
-			item.Click += (s, e) => Choose(() => onClick(item.Tag));
-			Items.Add(item);
-			return item;
+			return AddItem(text, image, (s, e) => onClick(((ToolStripItem)s).Tag), tag);
 		}
 
 		void Choose(Action action)
