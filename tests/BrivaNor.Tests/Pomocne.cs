@@ -9,6 +9,17 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+	/// <summary>
+	/// The C# compiler's mark of a module initializer, which net48 does not define.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	sealed class ModuleInitializerAttribute : Attribute
+	{
+	}
+}
+
 namespace BrivaNor.Tests
 {
 	/// <summary>
@@ -19,31 +30,38 @@ namespace BrivaNor.Tests
 		static Control Marshal;
 
 		/// <summary>
+		/// The tests' one UI thread, started when the test assembly loads, so that it exists before
+		/// any test starts a window on a thread of its own (the Terminal), as the program's main window
+		/// does: under Mono, once such a thread was the first UI thread, a modal dialog of this one hung.
+		/// </summary>
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Start()
+		{
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Thread t = new Thread(() =>
+			{
+				Marshal = new Control();
+				Marshal.CreateControl();
+				IntPtr h = Marshal.Handle;
+				ready.Set();
+				// An error left to the message loop (as the program's ZProgram handler takes
+				// it) must not end the loop that the next tests run on.
+				Application.ThreadException += (s, e) => Console.Error.WriteLine("UI: " + e.Exception);
+				Application.Run();
+			});
+			t.IsBackground = true;
+			t.SetApartmentState(ApartmentState.STA);
+			t.Start();
+			ready.WaitOne();
+		}
+
+		/// <summary>
 		/// Runs the body on the tests' one UI thread, inside its message loop, as the program's
 		/// main window runs its handlers (Mono's Windows Forms serve one UI thread at a time).
 		/// Forms that the body leaves open are closed.
 		/// </summary>
 		public static void Run(Action body)
 		{
-			if (Marshal == null)
-			{
-				ManualResetEvent ready = new ManualResetEvent(false);
-				Thread t = new Thread(() =>
-				{
-					Marshal = new Control();
-					Marshal.CreateControl();
-					IntPtr h = Marshal.Handle;
-					ready.Set();
-					// An error left to the message loop (as the program's ZProgram handler takes
-					// it) must not end the loop that the next tests run on.
-					Application.ThreadException += (s, e) => Console.Error.WriteLine("UI: " + e.Exception);
-					Application.Run();
-				});
-				t.IsBackground = true;
-				t.SetApartmentState(ApartmentState.STA);
-				t.Start();
-				ready.WaitOne();
-			}
 			Exception error = null;
 			ManualResetEvent done = new ManualResetEvent(false);
 			Marshal.BeginInvoke((MethodInvoker)(() =>
