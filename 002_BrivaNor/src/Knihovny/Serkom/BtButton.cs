@@ -75,7 +75,9 @@ namespace BrivaNor.Knihovny.Serkom
             if (deviceChoosen != null) deviceChoosen(this, EventArgs.Empty);
         }
 
-        bool IBtSettings.Enabled { get { return Enabled; } }
+        // The button's own state (a radio), not Enabled: that follows the parents, which a modal
+        // dialog disables under Mono while DoWork reads it.
+        bool IBtSettings.Enabled { get { return radio; } }
         bool IBtSettings.Visible { get { return Visible; } }
     }
 }
