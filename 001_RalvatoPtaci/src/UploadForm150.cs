@@ -129,8 +129,8 @@ namespace Ralvato.Ptaci
 		{
 			int seriove;
 			// The first character must be an ASCII letter and the rest must parse as 1-999, with
-			// at least two characters in all.
-			if (Seriove.Text.Length < 2 || Seriove.Text[0] < 'A' || (Seriove.Text[0] > 'Z' && Seriove.Text[0] < 'a') || Seriove.Text[0] > 'z' ||
+			// at least three characters in all.
+			if (Seriove.Text.Length < 3 || Seriove.Text[0] < 'A' || (Seriove.Text[0] > 'Z' && Seriove.Text[0] < 'a') || Seriove.Text[0] > 'z' ||
 				!int.TryParse(Seriove.Text.Substring(1), out seriove) || seriove < 1 || seriove > 999)
 			{
 				ZMsgBox.Error("Chybně vyplněné sériové číslo.");

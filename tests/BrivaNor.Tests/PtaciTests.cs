@@ -54,7 +54,7 @@ namespace BrivaNor.Tests
 				{
 					UploadForm150 f = Dialog(t);
 					Ui.Field<CheckBox>(f, "Zmenit").Checked = true;
-					Ui.Field<TextBox>(f, "Seriove").Text = "A7";
+					Ui.Field<TextBox>(f, "Seriove").Text = "A07";
 					Ui.Field<ComboBox>(f, "Count").SelectedIndex = 3;
 					Ui.Field<ComboBox>(f, "HighThr").Text = "3000 dále";
 					Ui.Field<NumericUpDown>(f, "IntervalCteni").Value = 9;
@@ -77,14 +77,14 @@ namespace BrivaNor.Tests
 				{
 					UploadForm150 f = Dialog(t);
 					Ui.Field<CheckBox>(f, "Zmenit").Checked = true;
-					foreach (string[] chyba in new[] { new[] { "7A7", "5000" }, new[] { "B1000", "5000" }, new[] { "B12", "2499" } })
+					foreach (string[] chyba in new[] { new[] { "A7", "5000" }, new[] { "7A7", "5000" }, new[] { "B1000", "5000" }, new[] { "B12", "2499" } })
 					{
 						Ui.Field<TextBox>(f, "Seriove").Text = chyba[0];
 						Ui.Field<ComboBox>(f, "HighThr").Text = chyba[1];
 						string zprava = null;
 						Ui.WhenShown<ZMsgBox>(m => { zprava = m.Controls.OfType<Panel>().First().Controls.OfType<TextBox>().First().Text; m.Close(); });
 						Ui.Click(f, "BOk");
-						Assert.NotNull(zprava);
+						Assert.StartsWith(chyba[1] == "2499" ? "Horní práh" : "Chybně vyplněné sériové číslo.", zprava);
 						Assert.Equal(DialogResult.None, f.DialogResult);
 					}
 					Assert.Equal("A001", Konfigurace(t).Seriove);
