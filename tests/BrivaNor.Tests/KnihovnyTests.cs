@@ -214,6 +214,21 @@ namespace BrivaNor.Tests
 			Assert.Equal(4, count);
 			sl.ZSearchRange(new C(20), new C(40), out index, out count);
 			Assert.Equal(5, count);
+
+			// [from, to) whose from is not an element, lies below the first or above the last.
+			sl = new ZSortedList<C>();
+			foreach (int ms in new[] { 10, 10, 20, 20, 30, 40, 50 }) sl.ZAdd(new C(ms));
+			Func<int, int, int[]> rozsah = (od, po) =>
+			{
+				sl.ZSearchRange(new C(od), new C(po), out index, out count);
+				return sl.Skip(index).Take(count).Select(c => c.Ms).ToArray();
+			};
+			Assert.Equal(new[] { 20, 20, 30 }, rozsah(15, 35));
+			Assert.Equal(new[] { 40 }, rozsah(35, 45));
+			Assert.Empty(rozsah(21, 29));
+			Assert.Equal(new[] { 10, 10 }, rozsah(0, 15));
+			Assert.Equal(new[] { 50 }, rozsah(50, 60));
+			Assert.Empty(rozsah(60, 70));
 		}
 
 		[Fact]

@@ -554,8 +554,9 @@ namespace BrivaNor.Knihovny
         }
 
         /// <summary>
-        /// Recursive binary search over [from, from+count). On a miss it records in Nearest the
-        /// neighbour slot of the position where the search ended.
+        /// Recursive binary search over [from, from+count). On a miss the left search records in
+        /// Nearest the first slot whose element is above the value, the right search the slot past
+        /// the position where it ended.
         /// </summary>
         private int? DoSearch(T toSearch, int from, int count, bool left)
         {
@@ -565,7 +566,7 @@ namespace BrivaNor.Knihovny
                 {
                     if ((from < Count) && (toSearch.Compare(toSearch, this[from]) < 0))
                     {
-                        Nearest = from - 1;
+                        Nearest = from;
                     }
                 }
                 else
