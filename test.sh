@@ -2,9 +2,9 @@
 # Installs what is missing, builds everything and runs all tests (under Mono, on an Xvfb display).
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || ! command -v gcc >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || ! command -v gcc >/dev/null || ! command -v xdotool >/dev/null; then
   apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel xvfb gcc libsqlite3-0 openssl python3 >/dev/null
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel xvfb gcc xdotool libsqlite3-0 openssl python3 >/dev/null
 fi
 dotnet build Ptaci.sln -nologo -v q
 gcc -shared -fPIC -o stubs/serial/ptymodem.so stubs/serial/ptymodem.c -ldl

@@ -13,6 +13,8 @@ Standard input, one command a line:
   emutest B       sends an EmulatorTest request (0x30) with byte B, again each second until it
                   is answered (at most 10 times), and prints the answer
   send TEXT       writes TEXT as it is to the serial line
+  received        prints "RECEIVED <text>" with the text that came outside frames since the last
+                  time (CR and LF as \\r and \\n)
 Prints "READY <tty> <tcp port>" when it listens, "OK" for a command done, and "EMUTEST <hex
 bytes>" for the answer to emutest.
 """
@@ -130,14 +132,17 @@ class Link:
     def __init__(self, term, fd, write):
         self.term, self.fd, self.write, self.buf = term, fd, write, bytearray()
         self.emutest = False
+        self.text = bytearray()
 
     def feed(self, data):
         self.buf += data
         while True:
             start = self.buf.find(0xC5)
             if start < 0:
+                self.text += self.buf
                 self.buf.clear()
                 return
+            self.text += self.buf[:start]
             del self.buf[:start]
             if len(self.buf) < 5 or len(self.buf) < self.buf[3] + 5:
                 return
@@ -224,6 +229,11 @@ def main():
                         term.badchk = int(w[1])
                     elif w[0] == 'send':
                         write_pty(line[5:].rstrip('\n').encode())
+                    elif w[0] == 'received':
+                        text = pty.text.decode('latin-1').replace('\r', '\\r').replace('\n', '\\n')
+                        pty.text.clear()
+                        print('RECEIVED ' + text, flush=True)
+                        continue
                     elif w[0] == 'emutest':
                         pty.emutest, pty.emutest_sent, pty.emutest_tries = True, time.time(), 1
                         pty.emutest_frame = frame(0x30, term.addr, bytes([int(w[1])]))

@@ -134,6 +134,15 @@ namespace BrivaNor.Tests
 		}
 
 		/// <summary>
+		/// Presses the keys (xdotool's names, such as "ctrl+F1") at the X display with the form
+		/// focused, as a person at the keyboard does: its focused control gets them.
+		/// </summary>
+		public static void Keys(Form f, string keys)
+		{
+			Process.Start("xdotool", "windowfocus --sync " + f.Handle + " key " + keys).WaitForExit();
+		}
+
+		/// <summary>
 		/// Waits until the condition holds, pumping messages.
 		/// </summary>
 		public static bool Until(Func<bool> cond, int ms = 10000)

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BrivaNor.Formulare;
@@ -93,7 +92,7 @@ namespace BrivaNor.Tests
 				timer.Tick += (s, e) =>
 				{
 					timer.Stop();
-					typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tk, new object[] { new KeyEventArgs(Keys.Escape) });
+					Ui.Keys(tk, "Escape");
 				};
 				timer.Start();
 				Ui.Click(tk, "TestKomunikace");

@@ -27,7 +27,7 @@ namespace BrivaNor.Knihovny.Serkom
 					// DataReceived handler would otherwise read and consume the bytes ReceivePaket
 					// needs.
 					SendToSniffer = false;
-					ReceivePaket(pkt, true, false);
+					ReceivePaket(pkt, false, false);
 				}
 				catch (TimeoutException)
 				{
@@ -228,11 +228,11 @@ namespace BrivaNor.Knihovny.Serkom
 		}
 
 		/// <summary>
-		/// Sends the PC's current time; the dt argument is not used.
+		/// Sends the time dt to the device clock.
 		/// </summary>
 		public void SetDate(DateTime dt)
 		{
-			DateTime now = DateTime.Now;
+			DateTime now = dt;
 
 			var pkt = new Paket(this);
 			pkt.Fce = 0x07;

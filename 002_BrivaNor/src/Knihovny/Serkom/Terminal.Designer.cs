@@ -286,6 +286,7 @@ InitializeComponent() {
   Name          = "Terminal";
   ShowInTaskbar = true;
   Text          = "Terminal";
+  KeyPreview    = true;
   KeyDown      += Terminal_KeyDown;
   statusStrip1.ResumeLayout(false);
   statusStrip1.PerformLayout();

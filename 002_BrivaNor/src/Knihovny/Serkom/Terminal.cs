@@ -23,6 +23,14 @@ Terminal() {
 
 public static Terminal 
 Start() {
+  // Mono's X11 driver hangs a window of a second UI thread once one of its text boxes scrolls
+  // (mono/mono#20598), so on Mono the Terminal opens beside the program's first window, on its
+  // thread.
+  Form first = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+  if (Misc.IsRunningOnMono() && first != null) {
+    first.BeginInvoke((MethodInvoker)(() => Create().Show()));
+    return STerminal;
+    }
   Thread T = new Thread(ThreadFunc);
   T.Name           = "Terminal";
   T.IsBackground   = true;
@@ -37,10 +45,15 @@ static int NR = 0;
 public static void 
 ThreadFunc() {                                            // Thread
   Application.ThreadException += ZProgram.Application_ThreadException;
+  Application.Run(Create());
+}
+
+static Terminal
+Create() {
   Terminal terminal = new Terminal();
   // Later windows get a numbered Name, and OnLoad reads the stored port under Name.
   if (++NR > 1) terminal.Name += NR.ToString();
-  Application.Run(terminal);
+  return terminal;
 }
 
 static Terminal STerminal;
@@ -312,7 +325,8 @@ BOpen_Click(object sender, EventArgs e) {
       }
     catch (Exception) {
       BOpen.BackColor = Color.OrangeRed;
-      // Rethrown to the handler registered in ThreadFunc; the red button marks the failure.
+      // Rethrown to the thread's ZProgram.Application_ThreadException; the red button marks the
+      // failure.
       throw;
       }
     }

@@ -1118,6 +1118,7 @@ namespace BrivaNor.Knihovny.Serkom
 			this.ClientSize = new System.Drawing.Size(729, 518);
 			this.Controls.Add(this.zSplitContainer1);
 			this.Font = new System.Drawing.Font("Arial", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
+			this.KeyPreview = true;
 			this.Name = "Testkom";
 			this.Text = "Testkom";
 			this.zSplitContainer1.Panel1.ResumeLayout(false);
