@@ -65,11 +65,14 @@ namespace BrivaNor.Formulare
 			// ZMonthCalendarForm
 			// 
 			this.AcceptButton = this.BOk;
+			this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 16F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.BStorno;
 			this.ClientSize = new System.Drawing.Size(246, 212);
 			this.Controls.Add(this.monthCalendar1);
 			this.Controls.Add(this.BOk);
 			this.Controls.Add(this.BStorno);
+			this.Font = new System.Drawing.Font("Arial", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(238)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
