@@ -3,7 +3,9 @@
 can't be had here), both on loopback:
 
 - a web server with a test page: /page.html (a page with a declared charset and a few nodes),
-  /cookie (sets the cookie sid), /echo (answers the request's method, headers and body as text);
+  /cookie (sets the cookie sid), /login/check (sets the cookie user with no path, and sends on to
+  the relative address welcome), /echo and /login/echo (answer the request's method, headers and
+  body as text);
 - an HTTP proxy (the addresses of the embedded proxy list, 127.0.0.1:3128): it answers the
   requests sent through it itself: http://ip-check.example/ip.php with the address the request
   came from, any other address with the file of the site folder stubs/web/site/<host>/<path>
@@ -51,7 +53,9 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(200, PAGE.encode('cp1250'), 'text/html')
         if self.path == '/cookie':
             return self.answer(200, b'cookie set', headers=[('Set-Cookie', 'sid=abc123; Path=/')])
-        if self.path == '/echo':
+        if self.path == '/login/check':
+            return self.answer(302, b'moved', headers=[('Location', 'welcome'), ('Set-Cookie', 'user=ptak')])
+        if self.path in ('/echo', '/login/echo'):
             text = self.command + '\n' + str(self.headers) + body.decode('utf-8', 'replace')
             return self.answer(200, text.encode())
         self.answer(404, b'not found')

@@ -22,6 +22,19 @@ namespace BrivaNor.Tests
 				Assert.Equal(DialogResult.No, ZMsgBox.YesNo("Opravdu?"));
 				Ui.WhenShown<ZMsgBox>(f => f.Controls.OfType<Button>().First(b => b.Text == "&Ano").PerformClick());
 				Assert.Equal(DialogResult.Yes, ZMsgBox.YesNo("Opravdu?"));
+				// Enter with the text focused (clicked into) chooses the first button, not the mail button.
+				Ui.WhenShown<ZMsgBox>(f => { Ui.Field<TextBox>(f, "textBox1").Focus(); Ui.Keys(f, "Return"); });
+				Assert.Equal(DialogResult.Yes, ZMsgBox.YesNo("Opravdu?"));
+				// Three buttons beside a short text: the box widens so that none reaches the mail button.
+				bool vedle = false;
+				Ui.WhenShown<ZMsgBox>(f =>
+				{
+					Button mail = Ui.Field<Button>(f, "BMail");
+					vedle = f.Controls.OfType<Button>().Where(b => b != mail).All(b => b.Right < mail.Left);
+					f.Close();
+				});
+				ZMsgBox.YesNoCancel("Opravdu?");
+				Assert.True(vedle);
 			});
 		}
 
@@ -30,7 +43,7 @@ namespace BrivaNor.Tests
 		{
 			Ui.Run(() =>
 			{
-				Assert.Equal(42, BackgroundWorkerForm<int, int>.DoWork("Práce", 41, (api, arg) => arg + 1));
+				Assert.Equal(42, BackgroundWorkerForm<int, int>.DoWork("Práce", 41, (api, arg) => { api.ReportProgress(50); return arg + 1; }));
 
 				WrapException ex = Assert.Throws<WrapException>(() =>
 					BackgroundWorkerForm<int, int>.DoWork(null, 0, (api, arg) => { throw new ZException("Chyba {0}", arg); }));

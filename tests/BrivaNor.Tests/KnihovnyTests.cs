@@ -47,6 +47,7 @@ namespace BrivaNor.Tests
 			Assert.Equal("(a=1) and (b=2)", ZString.ConcatWhere("a=1", null, "b=2"));
 			Assert.Equal("a=1", ZString.ConcatWhere("", "a=1"));
 			Assert.Equal("a10", "a09".IncStr());
+			Assert.Equal("aaaa0001", "aaaa0000".IncStr());
 			Assert.Equal("ab12c", "ab12c".IncStr());
 			Assert.Equal("a", "a.b,c".StripFrom(',', '.'));
 			Assert.Equal("v=w", "k=v=w".StripTo("="));
@@ -75,6 +76,7 @@ namespace BrivaNor.Tests
 			Assert.Equal(Encoding.Unicode.WebName, Misc.DetectTextEncoding(new byte[] { 0xFF, 0xFE, 0x41, 0 }).WebName);
 			Assert.Equal(Encoding.UTF32.WebName, Misc.DetectTextEncoding(new byte[] { 0xFF, 0xFE, 0, 0, 0x41, 0, 0, 0 }).WebName);
 			Assert.Equal(Encoding.UTF8.WebName, Misc.DetectTextEncoding(Encoding.UTF8.GetBytes("Žluťoučký kůň")).WebName);
+			Assert.Equal(Encoding.UTF8.WebName, Misc.DetectTextEncoding(Encoding.UTF8.GetBytes("<meta charset=\"windows-1250\"> Sýkora \U0001F426 koňadra")).WebName);
 			Assert.Equal("windows-1250", Misc.DetectTextEncoding(Encoding.ASCII.GetBytes("<meta charset=\"windows-1250\"> abc")).WebName);
 		}
 
@@ -90,6 +92,14 @@ namespace BrivaNor.Tests
 			Assert.Equal(Path.Combine(dir, "x1.txt"), Misc.UniqueFilename(fn));
 			Assert.Equal("ahoj", Misc.POpen("echo", "ahoj").Trim());
 			Assert.Equal("vstup", Misc.POpen("cat", "", "vstup").Trim());
+			// A second call while the first one's process still runs gets its own output only.
+			string prvni = null;
+			Thread t = new Thread(() => prvni = Misc.POpen("sh", "-c \"echo a; sleep 0.5; echo b\""));
+			t.Start();
+			Thread.Sleep(200);
+			Assert.Equal("c", Misc.POpen("echo", "c").Trim());
+			t.Join();
+			Assert.Equal(new[] { "a", "b" }, prvni.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]

@@ -42,6 +42,27 @@ namespace BrivaNor.Tests
 				Assert.Equal(15, Ui.Field<HScrollBar>(fifo, "hScrollBar1").Maximum);
 				Assert.Equal(new[] { 5, 6, 7, 9, 10 }, Ui.Field<IEnumerable>(row, "SpecialProps").Cast<object>()
 					.Select(p => (int)p.GetType().GetProperty("RawOffset").GetValue(p)));
+				Assert.Equal(Color.Empty, new ColorStack().Blend());
+
+				// A press, then a drag to the left: the characters from the pointer to the pressed
+				// one, each found in the text by its own place behind the four columns of the tab.
+				fifo.ShowSpecial = false;
+				fifo.Font = new Font("Courier New", 10);
+				fifo.Text = "\tabcdef\n";
+				Assert.True(Ui.Until(() => Ui.Field<int>(fifo, "FontHeight") > 0));
+				float w = Ui.Field<float>(fifo, "FontWidth");
+				int y = Ui.Field<int>(fifo, "FontHeight") / 2;
+				Ui.Call(fifo, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, (int)(7.5 * w), y, 0));
+				Ui.Call(fifo, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, (int)(5.5 * w), y, 0));
+				Ui.Call(fifo, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, (int)(5.5 * w), y, 0));
+				row = (ZFifoRow)rows[0];
+				Assert.Equal(new[] { 2, 3 }, new[] { row.SelectionStart, row.SelectionLength });
+
+				// A row ends in the control's NewLine, also in one of a single character.
+				ZFifoControl cr = new ZFifoControl { NewLine = "\r" };
+				cr.AppendText("a\r");
+				cr.AppendText("b\r");
+				Assert.Equal(2, Ui.Field<IList>(cr, "Rows").Count);
 			});
 		}
 

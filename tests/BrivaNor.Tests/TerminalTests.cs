@@ -124,6 +124,24 @@ namespace BrivaNor.Tests
 					string prijato = "";
 					Assert.True(Ui.Until(() => (prijato += t.Say("received").Substring(9)) == "ahoj\\r"), prijato);
 					VTestkomu(term, (tk, text) => Assert.StartsWith(t.Port, Ui.Field<Label>(tk, "ComPort").Text));
+					// Another port picked while the port is open: the open one is closed first.
+					Ui.Field<ComboBox>(term, "ComPort").Text = "/dev/ttyS0";
+					Assert.False(Ui.Field<System.IO.Ports.SerialPort>(term, "Port").IsOpen);
+				});
+		}
+
+		[Fact]
+		public void TerminalVypiseCelouDavku()
+		{
+			using (var t = new TerminalStandIn())
+				Ui.Run(() =>
+				{
+					Terminal term = ZHlavnihoOkna(t);
+					Assert.True(Ui.Until(() => { Terminal.SafeWrite(Color.Black, "."); return Vystup(term).Contains("."); }));
+					// Text queued faster than one tick writes it comes out whole and in order.
+					string vse = string.Concat(Enumerable.Range(0, 1000).Select(i => "<" + i + ">"));
+					for (int i = 0; i < 1000; i++) Terminal.SafeWrite(i % 2 == 0 ? Color.Red : Color.Blue, "<{0}>", i);
+					Assert.True(Ui.Until(() => Vystup(term).Contains(vse), 60000));
 				});
 		}
 

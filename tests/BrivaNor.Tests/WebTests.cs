@@ -45,6 +45,12 @@ namespace BrivaNor.Tests
 
 				// The page declares windows-1250.
 				Assert.Contains("Sýkora", wc.ZDownloadString(Url(web, "/page.html")));
+
+				// A login answer: sent on to a relative address, its cookie without a path reaches
+				// the pages beside it.
+				wc.AllowAutoRedirect = false;
+				wc.ZDownloadString(Url(web, "/login/check"));
+				Assert.Contains("Cookie: sid=abc123; user=ptak", wc.ZDownloadString(Url(web, "/login/echo")));
 			}
 		}
 
@@ -89,6 +95,8 @@ namespace BrivaNor.Tests
 			proxies.Error(p, null);
 			// A proxy used within the last minute is passed over.
 			Assert.Equal("127.0.0.1:3", proxies.RandomProxy(60).Address);
+			using (var conn = new BrivaNor.Data.SQLite.SQLiteConnection(db, true))
+				Assert.Equal("127.0.0.1:3 (L=4)", ZWebProxy.ToString(conn.Table<ZWebProxy>().First(x => x.Address == "127.0.0.1:3")));
 		}
 
 		[Fact]
@@ -108,6 +116,14 @@ namespace BrivaNor.Tests
 				Assert.Equal("127.0.0.1:" + web.Ready[2], p.Address);
 				Assert.Contains("Error 127.0.0.1:1 ", o.Text.ToString());
 				Assert.Matches("OK 127.0.0.1:" + web.Ready[2] + @" \(L=[0-9.,]+\) = '127.0.0.1'", o.Text.ToString());
+
+				// When every proxy fails, each is tried once and the search ends.
+				db = Path.Combine(Path.GetTempPath(), "ptaci-proxy-" + Guid.NewGuid().ToString("N") + ".db");
+				proxies = new ZWebProxies(db);
+				using (var conn = new BrivaNor.Data.SQLite.SQLiteConnection(db, true))
+					conn.Insert(new ZWebProxy { Address = "127.0.0.1:1", Latency = 0.5 });
+				System.Threading.Tasks.Task<ZWebProxy> hledani = System.Threading.Tasks.Task.Run(() => proxies.GoodProxy(null));
+				Assert.IsType<ZException>(Assert.Throws<AggregateException>(() => hledani.Wait(20000)).InnerException);
 			}
 		}
 

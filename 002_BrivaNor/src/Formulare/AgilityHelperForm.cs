@@ -129,6 +129,7 @@ namespace BrivaNor.Formulare
             form.Html.Text = form.Node.InnerHtml;
             form.Html.ReadOnly = true;
             form.ShowDialog();
+            form.Dispose();
         }
 
         #region windowscode

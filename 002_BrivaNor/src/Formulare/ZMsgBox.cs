@@ -78,10 +78,9 @@ namespace BrivaNor.Formulare
 				Buttons.Add(ok);
 				Controls.Add(ok);
 				}
-			// Controls[0] is the first button added in OnLoad, so Enter triggers the first button
-			// and Escape the last; this holds only while buttons are added before any other
-			// control.
-			AcceptButton = Controls[0] as IButtonControl;
+			// Enter triggers the first button and Escape the last one added in OnLoad (the mail
+			// button is Controls[0]).
+			AcceptButton = Buttons[0];
 			CancelButton = Controls[Controls.Count-1] as IButtonControl;
 			PrepocitejLayout();
 			base.OnLoad(e);
@@ -106,11 +105,11 @@ namespace BrivaNor.Formulare
 			int minHeight = textBox1.Text.Split(new char[]{'\n'}).Length*textBox1.Font.Height+2;
 			if(minHeight>sz.Height)
 				sz.Height = minHeight;
-			// The row must be at least wide enough for the icon offset, the mail button and a 30
-			// px gap, or for the last button's right edge plus margins.
+			// The row must be at least wide enough for the icon offset, the mail button, a 30 px
+			// gap and every button with its margins.
 			int x = pictureBox1.Left+BMail.Width+30;
 			foreach(Button b in Buttons)
-				x = b.Right+b.Margin.Left+b.Margin.Right;
+				x += b.Width+b.Margin.Left+b.Margin.Right;
 			int w = Math.Max(sz.Width, x);
 			// The dialog only grows, never shrinks; form, panel and text box widen by the same
 			// amount to keep their relative offsets.
@@ -201,7 +200,9 @@ namespace BrivaNor.Formulare
 					}
 				ZSmtpClient mailClient = new ZSmtpClient("smtp.reports.example",5873);
 				mailClient.EnableSsl = true;
-				mailClient.Send(msg);
+				using(msg)
+				using(mailClient)
+					mailClient.Send(msg);
 				}
 			finally
 				{

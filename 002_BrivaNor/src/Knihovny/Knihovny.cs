@@ -414,6 +414,11 @@ namespace BrivaNor.Knihovny
                     foreach (Pen pen in Pens)
                         pen.Dispose();
                 }
+                if (Brushs != null)
+                {
+                    foreach (Brush brush in Brushs)
+                        brush.Dispose();
+                }
             }
         } // Dispose(bool disposing)
     }

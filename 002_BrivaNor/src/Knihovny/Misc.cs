@@ -79,15 +79,15 @@ namespace BrivaNor.Knihovny
                     {
                         if (Char.ToUpper(argv0[0]) >= 'A' && Char.ToUpper(argv0[0]) <= 'Z' && argv0[1] == ':')
                         {
-                            String res = Path.Combine(argv0.SafeSubstring(0, 2), src.SafeSubstring(1));
+                            String res = Path.Combine(argv0.SafeSubstring(0, 3), src.SafeSubstring(1));
                             return res;
                         }
                         if(argv0[0] == '\\' && argv0[1] == '\\')
                         {
-                            int back = argv0.IndexOf(argv0, 2);
+                            int back = argv0.IndexOf('\\', 2);
                             if (back >= 0)
                             {
-                                back = argv0.IndexOf(argv0, 2);
+                                back = argv0.IndexOf('\\', back + 1);
                                 if (back >= 0)
                                 {
                                     return Path.Combine(argv0.SafeSubstring(0, back), src.SafeSubstring(1));
@@ -178,9 +178,11 @@ namespace BrivaNor.Knihovny
         #region POpen
 
         /// <summary>
-        /// One static buffer serves every call. Each call resets it before the process starts.
+        /// One static buffer serves every call. Each call resets it before the process starts, and
+        /// calls from several threads take their turns under POpenLock.
         /// </summary>
         static String Output;
+        static readonly object POpenLock = new object();
 
         public static string POpen(string fileName, string arguments, string stdin = null, string workingDirectory = null, Encoding encoding = null)
         {
@@ -193,6 +195,7 @@ namespace BrivaNor.Knihovny
             si.StandardErrorEncoding = encoding;
             if (!String.IsNullOrEmpty(stdin)) si.RedirectStandardInput = true;
             if (!String.IsNullOrEmpty(workingDirectory)) si.WorkingDirectory = workingDirectory;
+            lock (POpenLock)
             using (Process p = new Process())
             {
                 p.StartInfo = si;
@@ -234,15 +237,15 @@ namespace BrivaNor.Knihovny
         public static String IncStr(this String src)
         {
             // Everything from the first digit must parse as one Int32, or the input is returned
-            // unchanged, so "ab12c" stays as it is. The number is rewritten without its original
-            // width: "aaaa0000" gives "aaaa1" and "a09" gives "a10".
+            // unchanged, so "ab12c" stays as it is. The number keeps its width with leading
+            // zeros: "aaaa0000" gives "aaaa0001" and "a09" gives "a10".
             int index = src.IndexOfAny(new Char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' });
             if (index < 0) return src;
             String res = src.Substring(0, index);
             int num;
             if (Int32.TryParse(src.Substring(index), out num))
             {
-                res += (num + 1).ToString();
+                res += (num + 1).ToString().PadLeft(src.Length - index, '0');
                 return res;
             }
             else
@@ -564,7 +567,7 @@ namespace BrivaNor.Knihovny
             {
                 if (b[i] <= 0x7F) { i++; continue; }
                 if (b[i] >= 0xC2 && b[i] <= 0xDF && b[i + 1] >= 0x80 && b[i + 1] < 0xC0) { i += 2; probablyUtf8 = true; continue; }
-                if (b[i] >= 0xE0 && b[i] <= 0xF0 && b[i + 1] >= 0x80 && b[i + 1] < 0xC0 && b[i + 2] >= 0x80 && b[i + 2] < 0xC0) { i += 3; probablyUtf8 = true; continue; }
+                if (b[i] >= 0xE0 && b[i] <= 0xEF && b[i + 1] >= 0x80 && b[i + 1] < 0xC0 && b[i + 2] >= 0x80 && b[i + 2] < 0xC0) { i += 3; probablyUtf8 = true; continue; }
                 if (b[i] >= 0xF0 && b[i] <= 0xF4 && b[i + 1] >= 0x80 && b[i + 1] < 0xC0 && b[i + 2] >= 0x80 && b[i + 2] < 0xC0 && b[i + 3] >= 0x80 && b[i + 3] < 0xC0) { i += 4; probablyUtf8 = true; continue; }
                 probablyUtf8 = false;
                 break;
@@ -729,6 +732,7 @@ namespace BrivaNor.Knihovny
             format.SetMeasurableCharacterRanges(new CharacterRange[] { fullRange });
             regions = graphics.MeasureCharacterRanges(text, font, layout, format);
             layout = regions[0].GetBounds(graphics);
+            foreach (Region region in regions) region.Dispose();
             // Right and Bottom include the region's offset from the origin.
             return new SizeF(layout.Right, layout.Bottom);
         }
@@ -769,7 +773,9 @@ namespace BrivaNor.Knihovny
             if (IsRunAsAdmin()) return;
             ProcessStartInfo si = new ProcessStartInfo();
             si.FileName = GetArgv0();
-            si.Arguments = String.Join(" ", ZProgram.Args);
+            // Each argument is quoted by the rules of the Windows command line, so one with spaces
+            // or quotes stays one.
+            si.Arguments = String.Join(" ", ZProgram.Args.Select(a => "\"" + Regex.Replace(Regex.Replace(a, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\""));
             si.Verb = "runas";
             try
             {
@@ -819,6 +825,7 @@ namespace BrivaNor.Knihovny
             format.SetMeasurableCharacterRanges(fullRange);
             regions = g.MeasureCharacterRanges(text, font, layout, format);
             layout = regions[0].GetBounds(g);
+            foreach (Region region in regions) region.Dispose();
             // Only the region's size is returned, without its offset, unlike TextSizePrecise.
             return layout.Size;
         }

@@ -108,9 +108,11 @@ namespace BrivaNor.Formulare.Background
             {
                 Thread.CurrentThread.Name = "BackgroundWorkerForm thread";
             }
-            // Kept so DoAbort can stop this thread.
+            // Kept so DoAbort can stop this thread, and cleared once the handler ends, so that the
+            // pool thread is not stopped later in other work.
             WorkerThread = Thread.CurrentThread;
-            if (Handler != null) Result = Handler(this, Argument);
+            try { if (Handler != null) Result = Handler(this, Argument); }
+            finally { WorkerThread = null; }
         }
         /// <summary>
         /// Runs on the UI thread, and is also called directly from DoAbort. The watchdog is stopped
@@ -221,9 +223,11 @@ namespace BrivaNor.Formulare.Background
         /// </summary>
         private void DoAbort(string from)
         {
-            if (WorkerThread != null)
+            // Read once, because the worker clears the field when its handler ends.
+            Thread thread = WorkerThread;
+            if (thread != null)
             {
-                WorkerThread.Abort();
+                thread.Abort();
                 WorkerThread = null;
                 Worker.Dispose();
                 Worker_RunWorkerCompleted(this, new RunWorkerCompletedEventArgs(null, new BreakException("Break " + from), true));
@@ -266,6 +270,7 @@ namespace BrivaNor.Formulare.Background
             // 
             // Worker
             // 
+            this.Worker.WorkerReportsProgress = true;
             this.Worker.WorkerSupportsCancellation = true;
             this.Worker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.Worker_DoWork);
             this.Worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.Worker_RunWorkerCompleted);

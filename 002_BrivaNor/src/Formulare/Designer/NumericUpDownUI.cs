@@ -32,9 +32,9 @@ namespace BrivaNor.Formulare.Designer
             upDownCtrl.Value = (decimal)value;
             IWindowsFormsEditorService editorService = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
             // Blocks until the drop-down closes. The control's value is then returned as the new
-            // value.
+            // value, and the control is released.
             editorService.DropDownControl(upDownCtrl);
-            return upDownCtrl.Value;
+            using (upDownCtrl) return upDownCtrl.Value;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace BrivaNor.Knihovny.Serkom
 					// Sniffer echo is suppressed while a packet is being received, because the
 					// DataReceived handler would otherwise read and consume the bytes ReceivePaket
 					// needs.
-					SendToSniffer = false;
+					lock (this) SendToSniffer = false;
 					ReceivePaket(pkt, false, false);
 				}
 				catch (TimeoutException)

@@ -136,21 +136,25 @@ namespace BrivaNor.Knihovny.Serkom
 		void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
 			// Only unsolicited traffic is logged here; this handler reads the bytes, so it must
-			// stay off while a protocol exchange is receiving.
-			if (SendToSniffer && e.EventType == SerialData.Chars)
+			// stay off while a protocol exchange is receiving. It holds the device's lock, which
+			// switching it off takes, so a read already under way ends before the exchange.
+			lock (this)
 			{
-				//sniffer:
-				try
+				if (SendToSniffer && e.EventType == SerialData.Chars)
 				{
-					var buf = new byte[SerialPort.BytesToRead];
-					SerialPort.Read(buf, 0, buf.Length);
-					Sniffer.SafeWriteHex(Color.DarkCyan, buf, 0, buf.Length);
-					for (int i = 0; i < buf.Length; i++)
+					//sniffer:
+					try
 					{
-						Sniffer.SafeWrite(Color.DarkBlue, "{0}", (char)buf[i]);
+						var buf = new byte[SerialPort.BytesToRead];
+						SerialPort.Read(buf, 0, buf.Length);
+						Sniffer.SafeWriteHex(Color.DarkCyan, buf, 0, buf.Length);
+						for (int i = 0; i < buf.Length; i++)
+						{
+							Sniffer.SafeWrite(Color.DarkBlue, "{0}", (char)buf[i]);
+						}
 					}
+					catch { }
 				}
-				catch { }
 			}
 		}
 
@@ -379,7 +383,7 @@ namespace BrivaNor.Knihovny.Serkom
 		{
 			try
 			{
-				SendToSniffer = false;
+				lock (this) SendToSniffer = false;
 				SendPaket(paket);
 				ReceivePaket(paket, false, true);
 			}
@@ -424,7 +428,7 @@ namespace BrivaNor.Knihovny.Serkom
 		{
 			try
 			{
-				SendToSniffer = false;
+				lock (this) SendToSniffer = false;
 				// 0xFF is the broadcast address; no reply is awaited.
 				paket.Addr = 0xFF;
 				SendPaket(paket);

@@ -142,6 +142,7 @@ SafeWriteHex(Color color, Byte[] buf, int ofs, int len) {
       }
     if (PaketState == 5 + DataLen) PaketState = 0;
     sb.AppendFormat("{0:X2}", B);
+    isCrLf = false;
     // CR is static, so a 0D 0A pair split across two calls still ends the line.
     if (CR && B == 0x0a) {
       sb.AppendFormat("\r\n");
@@ -149,7 +150,6 @@ SafeWriteHex(Color color, Byte[] buf, int ofs, int len) {
       isCrLf = true;
       }
     CR   = (B == 0x0d);
-    isCrLf = false;
     }
   if (sb.Length > 0) Enqueue(color, sb.ToString());
   }
@@ -181,8 +181,9 @@ timer1_Tick(object sender, EventArgs e) {
       sb.Clear();
       }
     sb.Append(ctext.Text);
-    // Caps one tick at about 0.4 s; items still queued are taken on a later tick.
-    if ((DateTime.Now - t1).TotalSeconds > 0.4) return;
+    // Caps one tick at about 0.4 s; the batch is written and items still queued are taken on a
+    // later tick.
+    if ((DateTime.Now - t1).TotalSeconds > 0.4) break;
     }
 
   if (sb.Length > 0) {
@@ -243,9 +244,10 @@ Port_DataReceived(object sender, SerialDataReceivedEventArgs e) {
         char c = (char) Port.ReadChar();
         sb.Append(c);
         }
-      // DataReceived runs on a serial port thread, so the text is marshalled to the UI thread. It
-      // does not pass through Fifo.
-      Output.Invoke((MethodInvoker)delegate () {
+      // DataReceived runs on a serial port thread, so the text is marshalled to the UI thread,
+      // without waiting for it, as closing the port waits for this thread. It does not pass
+      // through Fifo.
+      Output.BeginInvoke((MethodInvoker)delegate () {
         Output.AppendText(sb.ToString());
         Output.ScrollToBottom();
         });
@@ -256,9 +258,11 @@ Port_DataReceived(object sender, SerialDataReceivedEventArgs e) {
 void
 ComPort_TextChanged(object sender, EventArgs e) {
   // Port is created only at the end of OnLoad, and loading ComPort.Text there raises this event
-  // earlier, hence the null check.
-  if (Port != null && ComPort.Text != "")
+  // earlier, hence the null check. An open port is closed first, as its name cannot change.
+  if (Port != null && ComPort.Text != "") {
+    if (Port.IsOpen) BOpen_Click(null, null);
     Port.PortName = ComPort.Text;
+    }
   ZReg.UlozText(ComPort);
   }
 

@@ -609,13 +609,14 @@ namespace BrivaNor.Knihovny.Serkom
 
 		/// <summary>
 		/// The application-specific panel is added only when the device application differs from
-		/// the last one seen. Earlier panels are not removed.
+		/// the last one seen. It takes the place of the earlier panel, which is released.
 		/// </summary>
 		void TestkomApp()
 		{
 			if (Dev.Aplikace != OldApp)
 			{
 				OldApp = Dev.Aplikace;
+				while (zSplitContainer2.Panel1.Controls.Count > 0) zSplitContainer2.Panel1.Controls[0].Dispose();
 				var testApp = Dev.Prot.TestkomApp;
 				testApp.Dock = DockStyle.Fill;
 				testApp.Testkom = this;
@@ -1051,7 +1052,7 @@ namespace BrivaNor.Knihovny.Serkom
 			// 
 			// BSniffer
 			// 
-			this.BSniffer.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.BSniffer.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.BSniffer.Location = new System.Drawing.Point(536, 12);
 			this.BSniffer.Name = "BSniffer";
 			this.BSniffer.Size = new System.Drawing.Size(75, 23);

@@ -111,6 +111,8 @@ namespace BrivaNor.Knihovny.Web
 
             foreach (Cookie cook in Cookies.Values)
             {
+                // An expired cookie, such as one deleted by the server, is not sent.
+                if (cook.Expire <= DateTime.Now) continue;
                 // A leading dot means suffix matching. ".example.com" matches any host ending in
                 // "example.com". Otherwise the host must match exactly.
                 if (cook.Domain.StartsWith("."))
@@ -140,7 +142,7 @@ namespace BrivaNor.Knihovny.Web
             // After a redirect, cookies are attributed to the Location target rather than to the
             // requested address.
             string s = ResponseHeaders.Get("Location");
-            if (!string.IsNullOrEmpty(s)) uri = new Uri(s);
+            if (!string.IsNullOrEmpty(s)) uri = new Uri(uri, s);
 
             for (int i = 0; i < ResponseHeaders.Count; i++)
             {
@@ -157,8 +159,8 @@ namespace BrivaNor.Knihovny.Web
                     if (!ZString.Split2(fields[0], '=', out name, out value)) continue;
                     if (Cookies.ContainsKey(name)) Cookies.Remove(name);
                     // Defaults until attributes override them: the cookie never expires, and it is
-                    // scoped to the exact host and the path of the response.
-                    Cookies.Add(name, new Cookie() { Name = name, Value = value, Expire = DateTime.MaxValue, Domain=uri.Host, Path=uri.LocalPath});
+                    // scoped to the exact host and the folder of the response's path.
+                    Cookies.Add(name, new Cookie() { Name = name, Value = value, Expire = DateTime.MaxValue, Domain=uri.Host, Path=uri.LocalPath.Left(Math.Max(1, uri.LocalPath.LastIndexOf('/')))});
 
                     Cookie cook = Cookies[name];
                     for (int j = 1; j < fields.Length; j++)
@@ -170,14 +172,14 @@ namespace BrivaNor.Knihovny.Web
                                 string s1 = value;
                                 int p = s1.IndexOf(',');
                                 // Drops the weekday and turns "07-Jan-2020" into "07 Jan 2020".
-                                // Everything after the last space, normally the time zone, is cut
-                                // off, so the time is kept without a zone.
+                                // Everything after the last space, normally the time zone GMT, is
+                                // cut off, and the time is read as universal and kept as local.
                                 if (p >= 0) s1 = s1.SafeSubstring(p + 1).Trim();
                                 s1 = s1.Replace("-", " ");
                                 p = s1.LastIndexOf(' ');
                                 if (p >= 0) s1 = s1.SafeSubstring(0, p);
                                 DateTime dt;
-                                if(DateTime.TryParseExact(s1, "dd MMM yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out dt))
+                                if(DateTime.TryParseExact(s1, "dd MMM yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.AssumeUniversal, out dt))
                                     {
                                         cook.Expire = dt;
                                     }

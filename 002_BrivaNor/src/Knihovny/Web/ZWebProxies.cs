@@ -27,16 +27,18 @@ namespace BrivaNor.Knihovny.Web
 
         /// <summary>
         /// Loops until one proxy answers the IP check. Each failure adds a penalty to that proxy's
-        /// latency, so the next pick moves to another one. If the pool is empty, RandomProxy throws
-        /// and ends the loop.
+        /// latency, and a proxy tried in this call is not picked again. When none is left,
+        /// RandomProxy throws and ends the loop.
         /// </summary>
         public ZWebProxy GoodProxy(ITextOutput output, int minUsedSec = 0)
         {
+            DateTime begin = DateTime.Now;
+            int notUsedSec = minUsedSec;
             while (true)
             {
                 // Despite the name, this is the proxy with the lowest latency among those not used
-                // within the last minUsedSec seconds.
-                ZWebProxy proxy = RandomProxy(minUsedSec);
+                // within the last minUsedSec seconds, nor, after a failure, since this call began.
+                ZWebProxy proxy = RandomProxy(notUsedSec);
                 if (output != null) output.Print("Trying proxy {0}...", ZWebProxy.ToString(proxy));
                 DateTime start = DateTime.Now;
 
@@ -56,6 +58,7 @@ namespace BrivaNor.Knihovny.Web
                     if(output!=null) output.Print("{0} ({1})", ex.Message, ex.GetType().Name);
                     Error(proxy, (DateTime.Now - start).TotalSeconds);
                     if (output != null) output.Print("Error {0}", ZWebProxy.ToString(proxy));
+                    notUsedSec = Math.Max(minUsedSec, (int)(DateTime.Now - begin).TotalSeconds + 1);
                 }
             }
         }

@@ -55,7 +55,8 @@ namespace BrivaNor.Prvky.ZFifo
             }
             int n = Colors.Count;
 
-            // Integer average per channel. An empty stack divides by zero and throws.
+            // Integer average per channel; an empty stack has no color to give.
+            if (n == 0) return Color.Empty;
             return Color.FromArgb(r / n, g / n, b / n);
         }
 

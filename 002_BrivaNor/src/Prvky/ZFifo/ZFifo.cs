@@ -166,7 +166,7 @@ namespace BrivaNor.Prvky.ZFifo
             ZFifoRow row = null;
             int offset = 0;
             // A last row without a terminator takes the next snippet first, so text arriving in
-            // pieces joins one row; EOL tests Environment.NewLine, not NewLine.
+            // pieces joins one row.
             if (Rows.Count > 0 && !Rows[Rows.Count - 1].EOL)
             {
                 row = Rows[Rows.Count - 1];
@@ -458,11 +458,11 @@ namespace BrivaNor.Prvky.ZFifo
                 if (mouseOffset < SelectionOrigin)
                 {
                     // Dragging before the anchor keeps the anchor character as the last selected
-                    // one; length is set first because the start setter does not update rows.
-                    SelectionLength = SelectionOrigin - mouseOffset + 1;
+                    // one; start is set first because only the length setter updates rows.
                     SelectionStart = mouseOffset;
+                    SelectionLength = SelectionOrigin - mouseOffset + 1;
                 }
-                else if (mouseOffset > SelectionStart)
+                else if (mouseOffset >= SelectionStart)
                 {
                     this.SelectionStart = SelectionOrigin;
                     this.SelectionLength = mouseOffset - _selectionStart + 1;
@@ -685,20 +685,19 @@ namespace BrivaNor.Prvky.ZFifo
             get
             {
                 if (Text == null || Text.Length == 0) return false;
-                // Appended rows end in NewLine, so with the default "\n" this test holds only for
-                // text ending in Environment.NewLine.
-                return Text.EndsWith(Environment.NewLine);
+                // Appended rows end in the control's NewLine.
+                return Text.EndsWith(Fifo.NewLine);
             }
             set
             {
                 if (value == EOL) return;
                 if (value)
                 {
-                    Text += Environment.NewLine;
+                    Text += Fifo.NewLine;
                 }
                 else
                 {
-                    Text = Text.Substring(0, Text.Length - Environment.NewLine.Length);
+                    Text = Text.Substring(0, Text.Length - Fifo.NewLine.Length);
                 }
             }
         }
@@ -798,7 +797,11 @@ namespace BrivaNor.Prvky.ZFifo
                 {
                     // Picks the character by linear interpolation across the run, e.g. 10
                     // characters over 80 pixels with the pointer 25 pixels in gives offset + 3.
-                    charIndex = (int)(offset + (measureX - x) * (snippet.Length / size.Width));
+                    // That display index is then turned into the raw index of its character, as a
+                    // tab or a shown special character takes more than one display character.
+                    int dispIndex = (int)(offset + (measureX - x) * (snippet.Length / size.Width));
+                    int disp = 0;
+                    for (charIndex = 0; charIndex < Length - 1 && (disp += Raw2Disp(Text[charIndex]).Length) <= dispIndex; charIndex++) { }
                 }
                 else if (measureX > x + size.Width)
                 {
