@@ -121,6 +121,10 @@ namespace BrivaNor.Knihovny
 						this.BaudRate = oldBaudRate;
 						throw new IOException("Nelze nastavit rychlost sériového portu.");
 					}
+					// The stream keeps the new DCB, and the managed rate follows it (the stream then
+					// sees no change and does not set the state again).
+					dcbInfo.SetValue(_serialState, dcb);
+					this.BaudRate = value;
 
 					DCB dcbTmp = new DCB();
 					res = GetCommState(_handleValue, ref dcbTmp);
