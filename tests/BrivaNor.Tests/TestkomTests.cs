@@ -88,9 +88,11 @@ namespace BrivaNor.Tests
 		{
 			STestkomem("0", "0", (tk, t, text) =>
 			{
-				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 };
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
 				timer.Tick += (s, e) =>
 				{
+					if (!text().Contains("..."))
+						return;
 					timer.Stop();
 					Ui.Keys(tk, "Escape");
 				};
