@@ -69,8 +69,7 @@ namespace BrivaNor.Formulare
             Html.Text = BackgroundWorkerForm<string, string>.DoWork(null, Url.Text, (worker, arg) =>
             {
                 ZWebClient client = new ZWebClient();
-                string result = client.ZDownloadString(arg, 30 * 1000);
-                return result;
+                return client.ZDownloadString(arg, 30 * 1000);
             });
         }
 

@@ -165,7 +165,7 @@ namespace BrivaNor.Formulare
 			{
 			// The attachment streams must stay open until Send finishes, so they are collected
 			// here and disposed only afterwards.
-			List<MemoryStream> ms = new List<MemoryStream>();
+			List<MemoryStream> streams = new List<MemoryStream>();
 			try
 				{
 				String from = Path.GetFileNameWithoutExtension(Misc.GetArgv0()) + "@reports.example";
@@ -181,17 +181,16 @@ namespace BrivaNor.Formulare
 						else
 							form.DrawToBitmap(bmp,new Rectangle(Point.Empty,form.Size));
 						byte[] data;
-						using(MemoryStream ms2 = new MemoryStream())
+						using(MemoryStream jpeg = new MemoryStream())
 							{
-							ZImage.SaveJpeg(bmp,ms2,80);
-							data = ms2.ToArray();
+							ZImage.SaveJpeg(bmp,jpeg,80);
+							data = jpeg.ToArray();
 							}
 						// The JPEG bytes are copied into a fresh stream that begins at position 0
 						// for the attachment to read.
-						MemoryStream ms4 = new MemoryStream(data);
-						ms.Add(ms4);
-						Attachment at = new Attachment(ms4,form.Name+".jpg","image/jpeg");
-						msg.Attachments.Add(at);
+						MemoryStream stream = new MemoryStream(data);
+						streams.Add(stream);
+						msg.Attachments.Add(new Attachment(stream,form.Name+".jpg","image/jpeg"));
 						}
 					finally
 						{
@@ -206,7 +205,7 @@ namespace BrivaNor.Formulare
 				}
 			finally
 				{
-				foreach(MemoryStream m in ms)
+				foreach(MemoryStream m in streams)
 					m.Dispose();
 				}
 			}

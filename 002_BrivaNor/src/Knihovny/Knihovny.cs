@@ -316,14 +316,12 @@ namespace BrivaNor.Knihovny
                     {
                         // Step of 2, so this first band runs 0..254 in blue over 128 entries.
                         int index1 = (i - 128) * 2;
-                        int index2 = 255 - index1;
                         Colors[j++] = Color.FromArgb(255, 0, 0, index1);
                     }
 
                     for (i = 256; i < 512; i++)
                     {
                         int index1 = i - 256;
-                        int index2 = 255 - index1;
                         Colors[j++] = Color.FromArgb(255, 0, index1, 255);
                     }
 

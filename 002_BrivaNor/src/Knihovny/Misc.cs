@@ -79,8 +79,7 @@ namespace BrivaNor.Knihovny
                     {
                         if (Char.ToUpper(argv0[0]) >= 'A' && Char.ToUpper(argv0[0]) <= 'Z' && argv0[1] == ':')
                         {
-                            String res = Path.Combine(argv0.SafeSubstring(0, 3), src.SafeSubstring(1));
-                            return res;
+                            return Path.Combine(argv0.SafeSubstring(0, 3), src.SafeSubstring(1));
                         }
                         if(argv0[0] == '\\' && argv0[1] == '\\')
                         {
@@ -261,14 +260,12 @@ namespace BrivaNor.Knihovny
         {
             if (s == null) return null;
             if(from==null || from.Length==0) throw new ZException("Misc.StripFrom: chybějící parametr from.");
-            Char c;
             int i;
             // Each character cuts at its first occurrence in the already shortened string, so the
             // result ends before the earliest of them. Example: "a.b,c" with ',' and '.' gives
             // "a".
-            foreach(Char p in from)
+            foreach(Char c in from)
             {
-                c = p;
                 i = s.IndexOf(c);
                 if (i >= 0) s = s.Substring(0, i);
             }
@@ -303,10 +300,8 @@ namespace BrivaNor.Knihovny
         public static string TrimAll(this String s)
         {
             StringBuilder sb = new StringBuilder(s.Length);
-            char c;
-            foreach (char p in s)
+            foreach (char c in s)
             {
-                c = p;
                 if (Char.IsWhiteSpace(c)) continue;
                 sb.Append(c);
             }
@@ -517,12 +512,10 @@ namespace BrivaNor.Knihovny
         /// </summary>
         public static Encoding DetectTextEncoding(Byte[] b, int taster = 1000)
         {
-            String s;
             // Byte order marks are tested first. A buffer shorter than a mark just skips that
             // test.
             if (b.Length >= 4 && b[0] == 0 && b[1] == 0 && b[2] == 0xfe && b[3] == 0xff)
             {
-                s = Encoding.GetEncoding("utf-32BE").GetString(b, 4, b.Length - 4);
                 return Encoding.GetEncoding("utf-32BE");
             }
             // The UTF-32 little-endian mark begins with the same two bytes as the UTF-16
@@ -530,27 +523,22 @@ namespace BrivaNor.Knihovny
             // such files would be reported as UTF-16.
             if (b.Length >= 4 && b[0] == 0xff && b[1] == 0xfe && b[2] == 0 && b[3] == 0)
             {
-                s = Encoding.UTF32.GetString(b, 4, b.Length - 4);
                 return Encoding.UTF32;
             }
             if (b.Length >= 2 && b[0] == 0xfe && b[1] == 0xff)
             {
-                s = Encoding.BigEndianUnicode.GetString(b, 2, b.Length - 2);
                 return Encoding.BigEndianUnicode;
             }
             if (b.Length >= 2 && b[0] == 0xff && b[1] == 0xfe)
             {
-                s = Encoding.Unicode.GetString(b, 2, b.Length - 2);
                 return Encoding.Unicode;
             }
             if (b.Length >= 3 && b[0] == 0xef && b[1] == 0xbb && b[2] == 0xbf)
             {
-                s = Encoding.UTF8.GetString(b, 3, b.Length - 3);
                 return Encoding.UTF8;
             }
             if (b.Length >= 3 && b[0] == 0x2b && b[1] == 0x2f && b[2] == 0x76)
             {
-                s = Encoding.UTF7.GetString(b, 3, b.Length - 3);
                 return Encoding.UTF7;
             }
             // Test UTF-8 without BOM : a series of 2-byte values between 0xC280 and 0xDFBF or 3-byte values between 0xE0A080 and 0xEFBFBF = likelyhood 1 / 1985 (UTF-16) and 1 / 64897936 (UTF-32)
@@ -574,7 +562,6 @@ namespace BrivaNor.Knihovny
             }
             if (probablyUtf8)
             {
-                s = Encoding.UTF8.GetString(b);
                 return Encoding.UTF8;
             }
             // Test UTF-16BE without BOM : trailing 0x0000 in 2 from 2 bytes
@@ -587,7 +574,6 @@ namespace BrivaNor.Knihovny
             for (i = 0; i < taster; i += 2) if (b[i] == 0) n++;
             if ((double)n / taster > probilityThreshold)
             {
-                s = Encoding.BigEndianUnicode.GetString(b);
                 return Encoding.BigEndianUnicode;
             }
             // Test UTF-16LE
@@ -597,7 +583,6 @@ namespace BrivaNor.Knihovny
             for (i = 1; i < taster; i += 2) if (b[i] == 0) n++;
             if ((double)n / taster > probilityThreshold)
             {
-                s = Encoding.Unicode.GetString(b);
                 return Encoding.Unicode;
             }
             // default
@@ -628,14 +613,12 @@ namespace BrivaNor.Knihovny
                         // swallows that, and the break below ends the scan at the first match, so
                         // a bad name falls back to Encoding.Default instead of trying later
                         // matches.
-                        String ss = Encoding.GetEncoding(es).GetString(b);
                         return Encoding.GetEncoding(es);
                     }
                     catch { };
                     break;
                 }
             }
-            s = Encoding.Default.GetString(b);
             return Encoding.Default;
         }
         /// <summary>
@@ -727,10 +710,9 @@ namespace BrivaNor.Knihovny
             // The 1000 × 1000 box bounds the measurement, and longer text wraps inside it.
             var layout = new RectangleF(0, 0, 1000, 1000);
             CharacterRange fullRange = new CharacterRange(0, text.Length);
-            Region[] regions = new Region[1];
             // This changes the format object itself, including one supplied by the caller.
             format.SetMeasurableCharacterRanges(new CharacterRange[] { fullRange });
-            regions = graphics.MeasureCharacterRanges(text, font, layout, format);
+            Region[] regions = graphics.MeasureCharacterRanges(text, font, layout, format);
             layout = regions[0].GetBounds(graphics);
             foreach (Region region in regions) region.Dispose();
             // Right and Bottom include the region's offset from the origin.
@@ -821,9 +803,8 @@ namespace BrivaNor.Knihovny
             var layout = new RectangleF(0, 0, 1000, 1000);
 
             var fullRange = new CharacterRange[] { new CharacterRange(0, text.Length) };
-            var regions = new Region[1];
             format.SetMeasurableCharacterRanges(fullRange);
-            regions = g.MeasureCharacterRanges(text, font, layout, format);
+            var regions = g.MeasureCharacterRanges(text, font, layout, format);
             layout = regions[0].GetBounds(g);
             foreach (Region region in regions) region.Dispose();
             // Only the region's size is returned, without its offset, unlike TextSizePrecise.

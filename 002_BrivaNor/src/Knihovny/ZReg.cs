@@ -83,7 +83,6 @@ namespace BrivaNor.Knihovny
 		public static bool Nacti(string path, string key, bool def)
 		{
 			int val = Nacti(path, key, def ? 1 : 0);
-			val = Nacti(path, key, val);
 
 			return val != 0;
 		}

@@ -81,8 +81,8 @@ namespace BrivaNor.Formulare.Background
             {
                 form.Text = ZRes.PracujiCekejte;
                 form.Argument = aInterval;
-                form.Handler += (api, arg) => { int interval = arg; Thread.Sleep(interval); return true; };
-                DialogResult result = form.ShowDialog();
+                form.Handler += (api, arg) => { Thread.Sleep(arg); return true; };
+                form.ShowDialog();
                 if (form.Ex != null) throw new WrapException(form.Ex);
             }
         }

@@ -22,14 +22,9 @@ namespace BrivaNor.Knihovny.Serkom
         /// </summary>
         public ComPortToolStripComboBox()
         {
-            ZSerialPortInfo[] info = ZSerialPortInfo.GetInfo();
-            int i = 0;
-            while (i < info.Length)
+            foreach (ZSerialPortInfo ComPortInfo in ZSerialPortInfo.GetInfo())
             {
-                ZSerialPortInfo ComPortInfo = info[i];
-            
                 this.Items.Add(ComPortInfo.PortName + " " + ComPortInfo.Description);
-                i++;
             }
         }
 

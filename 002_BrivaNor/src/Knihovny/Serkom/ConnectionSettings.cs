@@ -37,7 +37,7 @@ namespace BrivaNor.Knihovny.Serkom
 
         #region IBtSettings Members
 
-        public InTheHand.Net.Sockets.BluetoothDeviceInfo DeviceInfo
+        public BluetoothDeviceInfo DeviceInfo
         {
             get { return device; }
             set { device = value; }

@@ -221,10 +221,9 @@ namespace BrivaNor.Knihovny.Serkom
 			// Layout is sec, min, hour, byte 3 (skipped), day, month, year offset from 2000.
 			if (pkt.Len < 7) throw new SerkomException(20, "Chybná délka odpovědi.");
 
-			DateTime dt = new DateTime(
+			return new DateTime(
 				2000 + pkt.Data[6], pkt.Data[5], pkt.Data[4],
 				pkt.Data[2], pkt.Data[1], pkt.Data[0]);
-			return dt;
 		}
 
 		/// <summary>
@@ -232,18 +231,16 @@ namespace BrivaNor.Knihovny.Serkom
 		/// </summary>
 		public void SetDate(DateTime dt)
 		{
-			DateTime now = dt;
-
 			var pkt = new Paket(this);
 			pkt.Fce = 0x07;
-			pkt.Add(now.Second);
-			pkt.Add(now.Minute);
-			pkt.Add(now.Hour);
+			pkt.Add(dt.Second);
+			pkt.Add(dt.Minute);
+			pkt.Add(dt.Hour);
 			// DayOfWeek gives Sunday as 0.
-			pkt.Add((int)now.DayOfWeek);
-			pkt.Add(now.Day);
-			pkt.Add(now.Month);
-			pkt.Add(now.Year - 2000);
+			pkt.Add((int)dt.DayOfWeek);
+			pkt.Add(dt.Day);
+			pkt.Add(dt.Month);
+			pkt.Add(dt.Year - 2000);
 			pkt.ProtPlus();
 		}
 

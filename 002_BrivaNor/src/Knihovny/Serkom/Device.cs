@@ -83,7 +83,7 @@ namespace BrivaNor.Knihovny.Serkom
 		void InitBluetooth(BluetoothEndPoint ep, byte addr)
 		{
 			if (ep == null) throw new ArgumentException("Adresa Bluetooth zařízení nesmí být prázdná.");
-			var btres = BluetoothSecurity.PairRequest(ep.Address, "1234");
+			BluetoothSecurity.PairRequest(ep.Address, "1234");
 			BtClient = new BluetoothClient();
 			Timeout = 1000;
 			BtClient.Connect(ep);
@@ -206,7 +206,7 @@ namespace BrivaNor.Knihovny.Serkom
 						DateTime start = DateTime.Now;
 						while ((DateTime.Now - start).TotalMilliseconds < 100)
 						{
-							int len = Socket.Receive(res);
+							Socket.Receive(res);
 						}
 					}
 					catch (SocketException ex)
@@ -286,8 +286,7 @@ namespace BrivaNor.Knihovny.Serkom
 				}
 				catch (TimeoutException)
 				{
-					SerkomException ex = new SerkomException(13, "Timeout při čtení ze sériového portu");
-					throw ex;
+					throw new SerkomException(13, "Timeout při čtení ze sériového portu");
 				}
 			}
 			if (Socket != null)
@@ -299,8 +298,7 @@ namespace BrivaNor.Knihovny.Serkom
 				}
 				else
 				{
-					SerkomException ex = new SerkomException(13, "Timeout při čtení ze sítě.");
-					throw ex;
+					throw new SerkomException(13, "Timeout při čtení ze sítě.");
 				}
 			}
 			if (BtClient != null)
@@ -340,7 +338,6 @@ namespace BrivaNor.Knihovny.Serkom
 				catch (TimeoutException)
 				{
 					if (waitForever) continue;
-					if (check) throw;
 					throw;
 				}
 

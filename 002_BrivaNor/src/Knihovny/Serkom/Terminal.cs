@@ -276,8 +276,7 @@ BaudRate_SelectedIndexChanged(object sender, EventArgs e) {
 void
 Parita_SelectedIndexChanged(object sender, EventArgs e) {
   if (Port != null) {
-    Parity P = (Parity)Enum.Parse(typeof(Parity), Parita.Text);
-    Port.Parity = P;
+    Port.Parity = (Parity)Enum.Parse(typeof(Parity), Parita.Text);
     }
   ZReg.UlozText(Parita);
   }

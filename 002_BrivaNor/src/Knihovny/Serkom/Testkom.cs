@@ -187,7 +187,7 @@ namespace BrivaNor.Knihovny.Serkom
 			string t = string.Format(fmt, arg);
 			Print("");
 			Print(Color.DarkCyan, new string('-', t.Length + 4));
-			int len = Print(Color.DarkCyan, "| {0} |", t);
+			Print(Color.DarkCyan, "| {0} |", t);
 			Print(Color.DarkCyan, new string('-', t.Length + 4));
 
 			zSplitContainer1.Panel1.Enabled = false;

@@ -143,8 +143,7 @@ namespace BrivaNor.Knihovny.Web
             // directly; a record read back from the database, with no Proxy yet, shows its Address.
             if (proxy == null) return "(null)";
             if (proxy.Proxy == null) return string.Format("{0} (L={1})", proxy.Address, proxy.Latency);
-            var s = string.Format("{0}:{1} (L={2})", proxy.Proxy.Address.Host, proxy.Proxy.Address.Port, proxy.Latency);
-            return s;
+            return string.Format("{0}:{1} (L={2})", proxy.Proxy.Address.Host, proxy.Proxy.Address.Port, proxy.Latency);
         }
 
         /// <summary>

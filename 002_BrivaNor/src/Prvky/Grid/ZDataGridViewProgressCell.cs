@@ -18,8 +18,7 @@ namespace BrivaNor.Prvky.Grid
 
         public override object Clone()
         {
-            ZDataGridViewProgressColumn col = (ZDataGridViewProgressColumn)base.Clone();
-            return col;
+            return base.Clone();
         } // Clone()
     } // class ZDataGridViewProgressColumn
 

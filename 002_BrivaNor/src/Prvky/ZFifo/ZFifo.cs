@@ -721,16 +721,14 @@ namespace BrivaNor.Prvky.ZFifo
 
             foreach (RawProp prop in SpecialProps)
             {
-                RawProp dp = prop;
-                proplist.Add(dp);
+                proplist.Add(prop);
             }
 
             if (FoundProps != null)
             {
                 foreach (RawProp prop in FoundProps)
                 {
-                    RawProp dp = prop;
-                    proplist.Add(dp);
+                    proplist.Add(prop);
                 }
             }
 

@@ -22,7 +22,7 @@ namespace BrivaNor.ZMath.Goertz
             SampleRate = sampleRate;
 
             // spočítej parametry
-            float floatN = (float)N;
+            float floatN = N;
             int k = (int)(0.5 + ((floatN * freq) / SampleRate));
             double omega = 2.0 * Math.PI * k / floatN;
             sine = Math.Sin(omega);

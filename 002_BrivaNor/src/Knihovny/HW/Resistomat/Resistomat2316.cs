@@ -157,7 +157,7 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 		/// </summary>
 		public decimal GetResistance()
 		{
-			string answers = Protocol("*IDN?");
+			Protocol("*IDN?");
 			Protocol("*RST");  // Reset resistance meter
 			Protocol("STAT:PRES");	// Preset status subsystem
 			int operStatus = GetOperationStatusCondition();
@@ -171,10 +171,11 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 			// Take a measurement
 			operStatus = GetOperationStatusCondition();
 
-			string range = "SENS:FRES:RANG:MAN " + BrivaNor.Knihovny.HW.Resistomat.Range.GetRangeStr(Range1);
-			answers = Protocol(range);
-			answers = Protocol("SENS:FRES:TIME:CONS T2");
+			string range = "SENS:FRES:RANG:MAN " + Range.GetRangeStr(Range1);
+			Protocol(range);
+			Protocol("SENS:FRES:TIME:CONS T2");
 			Protocol("INIT");
+			string answers;
 			int operCond;
 			while (true)
 			{
@@ -212,34 +213,28 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 
 		public int GetOperationalStatusEnable()
 		{
-			string answers = Protocol("STAT:OPER:ENAB?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:OPER:ENAB?"));
 		}
 		public int GetQuestionableStatusEnable()
 		{
-			string answers = Protocol("STAT:QUES:ENAB?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:QUES:ENAB?"));
 		}
 
 		public int GetOperationStatusCondition()
 		{
-			string answers = Protocol("STAT:OPER:COND?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:OPER:COND?"));
 		}
 		public int GetQuestionableStatusCondition()
 		{
-			string answers = Protocol("STAT:QUES:COND?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:QUES:COND?"));
 		}
 		public int GetOperationStatusEvent()
 		{
-			string answers = Protocol("STAT:OPER:EVEN?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:OPER:EVEN?"));
 		}
 		public int GetQuestionableStatusEvent()
 		{
-			string answers = Protocol("STAT:QUES:EVEN?");
-			return int.Parse(answers);
+			return int.Parse(Protocol("STAT:QUES:EVEN?"));
 		}
 
 		public void DumpStatuses()
