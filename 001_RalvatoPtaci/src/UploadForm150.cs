@@ -228,7 +228,7 @@ namespace Ralvato.Ptaci
 			TimeoutDruhaLabel.Enabled = VnitrniCidlo.Checked;
 		}
 
-		private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)					//KONFIGURACE
+		private void HighThr_SelectedIndexChanged(object sender, EventArgs e)					//KONFIGURACE
 		{
 		}
 
@@ -241,7 +241,7 @@ namespace Ralvato.Ptaci
 				BtWake.Text = chip.ToString();
 		}
 
-		private decimal InfoWorker(IBackgroundApi api, string portName)
+		private decimal InfoWorker(IBackgroundApi api, string arg)
 		{
 			using (Device dev = Device.GetDevice(ComPortCombo, BtTsBt, MainFrame.BaudRate, 240, true))
 			{
@@ -633,7 +633,7 @@ namespace Ralvato.Ptaci
 			this.HighThr.Size = new System.Drawing.Size(100, 21);
 			this.HighThr.TabIndex = 6;
 			this.HighThr.Visible = false;
-			this.HighThr.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+			this.HighThr.SelectedIndexChanged += new System.EventHandler(this.HighThr_SelectedIndexChanged);
 			// 
 			// BtWake
 			// 

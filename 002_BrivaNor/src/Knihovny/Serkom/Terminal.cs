@@ -85,10 +85,10 @@ DoWrite(Color color, string s) {                 // UI Thread
     oldSec = DateTime.Now.Second;
     bytes = 0;
     }
-  string Text = string.Format("{0:n0} bytes, {1:n0} lines, queue {2} items",
+  string status = string.Format("{0:n0} bytes, {1:n0} lines, queue {2} items",
     Output.Text.Length, Lines, Fifo.Count);
-  if (speed != "") Text += speed;
-  Status1.Text = Text;
+  if (speed != "") status += speed;
+  Status1.Text = status;
   }
 
 static Queue<ColoredText>   Fifo = new Queue<ColoredText>();

@@ -665,7 +665,7 @@ namespace BrivaNor.Knihovny.Serkom
 		/// </summary>
 		private void TestRate_Click(object sender, EventArgs e)
 		{
-			DateTime serial = DateTime.Now;
+			DateTime start = DateTime.Now;
 			int pocet = 0;
 			int size = 2;
 			int errors = 0;
@@ -692,10 +692,10 @@ namespace BrivaNor.Knihovny.Serkom
 				}
 				pocet ++;
 				DateTime now = DateTime.Now;
-				if ((now - serial).TotalSeconds >= 1.0)
+				if ((now - start).TotalSeconds >= 1.0)
 				{
-					Print("Rate={0:0.0}", pocet / (now - serial).TotalSeconds);
-					serial = now;
+					Print("Rate={0:0.0}", pocet / (now - start).TotalSeconds);
+					start = now;
 					pocet = 0;
 				}
 			}

@@ -31,7 +31,7 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 		const char LF   = '\n';
 		const char NAK  = (char) 0x15;
 
-		public Range.ERange Range1;
+		public Range.ERange ManualRange;
 
 		public string Address = "00";
 		public string Group = "00";
@@ -148,7 +148,7 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 		/// </summary>
 		public void SetRange(decimal value)
 		{
-			Range1 = Range.GetRange(value);
+			ManualRange = Range.GetRange(value);
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace BrivaNor.Knihovny.HW.Resistomat
 			// Take a measurement
 			operStatus = GetOperationStatusCondition();
 
-			string range = "SENS:FRES:RANG:MAN " + Range.GetRangeStr(Range1);
+			string range = "SENS:FRES:RANG:MAN " + Range.GetRangeStr(ManualRange);
 			Protocol(range);
 			Protocol("SENS:FRES:TIME:CONS T2");
 			Protocol("INIT");
