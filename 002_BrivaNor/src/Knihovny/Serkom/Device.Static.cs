@@ -1,8 +1,0 @@
-using System.IO.Ports;
-
-namespace BrivaNor.Knihovny.Serkom
-{
-	partial class Device
-	{
-	}
-}
