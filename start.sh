@@ -10,5 +10,5 @@ trap 'kill $STANDIN_PID 2>/dev/null' EXIT
 read -r _ tty port <&"${STANDIN[0]}"
 echo "terminal stand-in on $tty and 127.0.0.1:$port"
 export PTACI_BT_DEVICES="Ptaci=127.0.0.1:$port"
-cd 001_RalvatoPtaci/bin/Debug/net48
+cd Ralvato.Ptaci/bin/Debug/net48
 LD_PRELOAD="$OLDPWD/stubs/serial/ptymodem.so" MONO_IOMAP=all mono Ptaci.exe
